@@ -1,0 +1,105 @@
+using CommunityToolkit.Maui;
+using CommunityToolkit.Maui.Core;
+using CommunityToolkit.Maui.Media;
+using CommunityToolkit.Maui.Storage;
+using FluentValidation;
+using Microsoft.Extensions.Logging;
+using Microsoft.Maui.LifecycleEvents;
+using Microsoft.Maui.Maps;
+using Telerik.Maui.Controls.Compatibility;
+using TelviRia.Pages;
+using TelviRia.Services;
+using TelviRia.ViewModels;
+#if ANDROID
+using Android.Gms.Maps;
+using Android.Gms.Maps.Model;
+using Android.OS;
+using AndroidX.Core.Content;
+using Microsoft.Maui.Handlers;
+#endif
+
+namespace TelviRia;
+
+public static class MauiProgram
+{
+    public static MauiApp CreateMauiApp()
+    {
+
+        var builder = MauiApp.CreateBuilder();
+        builder
+            .UseMauiApp<App>()
+            .UseMauiCommunityToolkitCore()
+            .UseMauiCommunityToolkit()
+            .ConfigureFonts(fonts =>
+            {
+                fonts.AddFont("OpenSans-Regular.ttf", "OpenSansRegular");
+                fonts.AddFont("OpenSans-Semibold.ttf", "OpenSansSemibold");
+                fonts.AddFont("OpenSans-Bold.ttf", "OpenSansBold");
+                fonts.AddFont("MauiMaterialAssets.ttf", "MauiMaterialAssets");
+                fonts.AddFont("MaterialOutlined-Regular.otf", "MaterialOutlinedRegular");
+            })
+            .ConfigureLifecycleEvents(events =>
+            {
+#if ANDROID
+                events.AddAndroid(android => android
+                    .OnApplicationCreate(c =>
+                    {
+                        Android.Util.Log.Debug("AppLog", $"Receiving alarms permission: {c.CheckSelfPermission(Android.Manifest.Permission.ReceiveBootCompleted) == Android.Content.PM.Permission.Granted}");
+                        Android.Util.Log.Debug("AppLog", $"Post notifications permission: {(int)c.CheckSelfPermission(Android.Manifest.Permission.PostNotifications) == (int)Android.Content.PM.Permission.Granted}");
+                        Android.Util.Log.Debug("AppLog", $"Wake lock permission: {(int)c.CheckSelfPermission(Android.Manifest.Permission.WakeLock) == (int)Android.Content.PM.Permission.Granted}");
+                    }))
+#endif
+                ;
+            });
+
+#if DEBUG
+        builder.Logging.AddDebug();
+        builder.Logging.SetMinimumLevel(LogLevel.Trace);
+#endif
+
+        builder.Services.AddTelviRiaServices()
+            .AddTelviRiaViewModels();
+        builder.Services.AddSingleton<INavigationService, NavigationService>();
+        builder.Services.AddSingleton<ILocationTrackingService, LocationTrackingService>();
+        builder.Services.AddSingleton<IValidator<LoginModel>, LoginModelValidator>();
+#if ANDROID
+        builder.ConfigureMauiHandlers(handlers =>
+        {
+            handlers.AddHandler<Microsoft.Maui.Controls.Maps.Map, CustomMapHandler>();
+        });
+#endif
+        return builder.Build();
+    }
+
+#if ANDROID
+    public class CustomMapHandler : Microsoft.Maui.Maps.Handlers.MapHandler
+    {
+        protected override async void ConnectHandler(MapView androidView)
+        {
+            base.ConnectHandler(androidView);
+            var permission = await Permissions.RequestAsync<Permissions.LocationAlways>();
+            await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
+            Android.Util.Log.Debug("AppLog", $"Location permission denied: {permission != Microsoft.Maui.ApplicationModel.PermissionStatus.Granted}");
+            if (permission != Microsoft.Maui.ApplicationModel.PermissionStatus.Granted)
+            {
+                if (!await Permissions.ShouldShowRationaleAsync<Permissions.LocationAlways>())
+                {
+                    Microsoft.Maui.ApplicationModel.AppInfo.Current.ShowSettingsUI();
+                }
+
+                await Shell.Current.DisplayAlertAsync("Error", "In order to success a ticket, you must enable location tracking", "OK");
+                return;
+            }
+            PlatformView.GetMapAsync(new MapReadyCallback(
+                onMapReady: googleMap => { googleMap.MyLocationEnabled = true; }
+            ));
+        }
+
+        class MapReadyCallback(Action<GoogleMap> onMapReady) : Java.Lang.Object, IOnMapReadyCallback
+        {
+            public void OnMapReady(GoogleMap googleMap) => onMapReady?.Invoke(googleMap);
+        }
+    }
+#endif
+
+}

@@ -1,0 +1,6 @@
+namespace TelviRia.Models.Api;
+
+public class GetProblemOptionsRequest
+{
+    public required List<int> WorkTypePKs { get; set; }
+}

@@ -1,0 +1,7 @@
+using TelviRia.Models.Bradezo;
+
+namespace TelviRia.Models.Api;
+
+public class GetProblemOptionsResponse : List<Problem>
+{
+}

@@ -1,0 +1,5 @@
+namespace TelviRia
+{
+    public class Resource : _Microsoft.Android.Resource.Designer.ResourceConstant
+    { }
+}

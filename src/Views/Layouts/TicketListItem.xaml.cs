@@ -1,0 +1,9 @@
+namespace TelviRia.Views.Layouts;
+
+public partial class TicketListItem : VerticalStackLayout
+{
+    public TicketListItem()
+    {
+        InitializeComponent();
+    }
+}

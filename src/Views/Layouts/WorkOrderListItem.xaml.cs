@@ -1,0 +1,9 @@
+namespace TelviRia.Views.Layouts;
+
+public partial class WorkOrderListItem : VerticalStackLayout
+{
+    public WorkOrderListItem()
+    {
+        InitializeComponent();
+    }
+}

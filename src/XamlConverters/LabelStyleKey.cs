@@ -1,0 +1,6 @@
+namespace TelviRia.XamlConverters;
+
+public enum LabelStyleKey
+{
+    Success, Warning, Error
+}

@@ -1,0 +1,6 @@
+namespace TelviRia.XamlConverters;
+
+public enum LocationListItemStyleKey
+{
+    Irrigation, Endangered, IrrigationEndangered
+}
