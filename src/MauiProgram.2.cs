@@ -1,12 +1,9 @@
 using CommunityToolkit.Maui;
 using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Media;
-using CommunityToolkit.Maui.Storage;
 using FluentValidation;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.LifecycleEvents;
 using Microsoft.Maui.Maps;
-using Telerik.Maui.Controls.Compatibility;
 using TelviRia.Pages;
 using TelviRia.Services;
 using TelviRia.ViewModels;
@@ -20,9 +17,9 @@ using Microsoft.Maui.Handlers;
 
 namespace TelviRia;
 
-public static class MauiProgram
+public static partial class MauiProgram
 {
-    public static MauiApp CreateMauiApp()
+    public static MauiApp CreateMauiApp(Action<MauiAppBuilder>? configure = null)
     {
 
         var builder = MauiApp.CreateBuilder();
@@ -57,17 +54,15 @@ public static class MauiProgram
         builder.Logging.SetMinimumLevel(LogLevel.Trace);
 #endif
 
-        builder.Services.AddTelviRiaServices()
-            .AddTelviRiaViewModels();
-        builder.Services.AddSingleton<INavigationService, NavigationService>();
-        builder.Services.AddSingleton<ILocationTrackingService, LocationTrackingService>();
-        builder.Services.AddSingleton<IValidator<LoginModel>, LoginModelValidator>();
+        builder.RegisterServices()
+            .RegisterViewModels().RegisterViews();
 #if ANDROID
         builder.ConfigureMauiHandlers(handlers =>
         {
             handlers.AddHandler<Microsoft.Maui.Controls.Maps.Map, CustomMapHandler>();
         });
 #endif
+        configure?.Invoke(builder);
         return builder.Build();
     }
 

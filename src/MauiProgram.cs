@@ -2,7 +2,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace TelviRia;
 
-public static class MauiProgram
+public static partial class MauiProgram
 {
     public static MauiAppBuilder RegisterServices(this MauiAppBuilder builder)
     {
@@ -41,11 +41,13 @@ public static class MauiProgram
             var storage = sp.GetRequiredService<Services.Storage.IStorageService>();
             return new Services.Api.ApiServiceWithStorage(inner, storage);
         });
+#if ANDROID
         builder.Services.AddSingleton<Services.Geolocation.IGeolocationService>(sp =>
         {
             var permissionsService = sp.GetRequiredService<Services.Permission.IPermissionsService>();
             return new Platforms.Android.AndroidGeolocationService(permissionsService);
         });
+#endif
         builder.Services.AddSingleton<Services.Events.IEventsService>(sp =>
         {
             var geo = sp.GetRequiredService<Services.Geolocation.IGeolocationService>();

@@ -7,24 +7,6 @@ namespace TelviRia.Pages;
 
 public partial class LocationTULVPage : ContentPage, IConfirmBackNavigation
 {
-    public LocationTULVPage(LocationTULVViewModel viewModel)
-    {
-        InitializeComponent();
-        BindingContext = viewModel;
-        _vm = viewModel;
-
-        // RefreshPlacemarks only when the distant markers collection changes
-        viewModel.DistantMarkers.CollectionChanged += OnMarkersChanged;
-        // Update selection ring on any position change
-        viewModel.PropertyChanged += OnViewModelPropertyChanged;
-
-        viewModel.RequestMapZoom = zoomKm =>
-        {
-            try { MauiMap?.ZoomOnSelection(zoomKm); }
-            catch { /* ignore if MapsInitAsync hasn't completed yet */ }
-        };
-    }
-
     // Item template for a precipitation filter chip
     private static DataTemplate CreatePrecipitationChipTemplate()
     {
@@ -41,7 +23,7 @@ public partial class LocationTULVPage : ContentPage, IConfirmBackNavigation
 
             var tap = new TapGestureRecognizer();
             tap.SetBinding(TapGestureRecognizer.CommandProperty,
-                static (PrecipitationChipViewModel chipVm) => chipVm.SelectCommand);
+                static (PrecipitationChipViewModel chipVm) => (System.Windows.Input.ICommand)chipVm.SelectCommand);
             chip.GestureRecognizers.Add(tap);
 
             chip.Triggers.Add(CreateSelectedTrigger(typeof(Border),

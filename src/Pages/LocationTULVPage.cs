@@ -6,7 +6,6 @@ using TelviRia.ViewModels;
 
 namespace TelviRia.Pages;
 
-[XamlFilePath("Pages\\LocationTULVPage.xaml")]
 public partial class LocationTULVPage : ContentPage, IConfirmBackNavigation
 {
     private static DataTemplate CreateWindDirectionChipTemplate()
@@ -15,7 +14,7 @@ public partial class LocationTULVPage : ContentPage, IConfirmBackNavigation
         {
             var tap = new TapGestureRecognizer();
             tap.SetBinding(TapGestureRecognizer.CommandProperty,
-                static (WindDirectionChipViewModel chip) => chip.SelectCommand);
+                static (WindDirectionChipViewModel chip) => (System.Windows.Input.ICommand)chip.SelectCommand);
 
             var chipBorder = new Border
             {

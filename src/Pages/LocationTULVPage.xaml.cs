@@ -20,6 +20,8 @@ public partial class LocationTULVPage : ContentPage, IConfirmBackNavigation
     {
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(PrecipitationChipsLayout, CreatePrecipitationChipTemplate());
+            BindableLayout.SetItemTemplate(WindDirectionChipsLayout, CreateWindDirectionChipTemplate());
             BindingContext = vm;
 
             PropertyChangedEventHandler propertyChangedHandler = (_, e) =>

@@ -1,14 +1,53 @@
 using CommunityToolkit.Maui.Converters;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Maps;
-using TelviRia.Navigation;
+using Telerik.Maui.Controls;
 using TelviRia.ViewModels;
-using TelviRia.ViewModels.Models;
+using TelviRia.Views.Layouts;
 
 namespace TelviRia.Pages;
 
 public partial class TicketInfoPage : ContentPage
 {
+    private readonly RadComboBox CustomerSiteCombo = new(), SiteNameCombo = new(), ServiceKitCombo = new(), ServiceDescriptionCombo = new();
+    private readonly Entry SiteNameEntry = new() { IsReadOnly = true };
+    private readonly Label SiteNameLabel = new();
+    private readonly Button EditSiteNameButton = new() { Text = "Edit Site Name" };
+    private readonly Button CompleteWorkOrderButton = new() { Text = "Complete Work Order" };
+
+    private readonly RadPopup StartTravelSheet = new(), EndTravelSheet = new(), IncompleteLocationsSheet = new(), CompleteTicketSheet = new(), InputSheet = new();
+    private readonly Entry StartTravelMilesInput = new() { Keyboard = Keyboard.Numeric, Placeholder = "Start miles" };
+    private readonly Entry EndTravelMilesInput = new() { Keyboard = Keyboard.Numeric, Placeholder = "End miles" };
+    private readonly Entry InputSheetValueBox = new();
+    private readonly Label StartTravelMilesHint = new() { Text = "Enter the odometer miles" };
+    private readonly Label EndTravelMilesHint = new() { Text = "End miles must be greater than start miles" };
+    private readonly RadDateTimePicker StartTravelDatePicker = new(), EndTravelDatePicker = new();
+    private readonly Label CompleteTicketDateCombo = new(), CompleteTicketTechCombo = new(), InputSheetTitleLabel = SheetTitle("");
+    private readonly Button CancelStartTravelButton = new() { Text = "Cancel" }, ConfirmStartTravelButton = new() { Text = "Start Travel" };
+    private readonly Button CancelEndTravelButton = new() { Text = "Cancel" }, ConfirmEndTravelButton = new() { Text = "End Travel" };
+    private readonly Button CancelIncompleteLocationsButton = new() { Text = "Cancel" }, ConfirmIncompleteLocationsButton = new() { Text = "Continue" };
+    private readonly Button CancelCompleteTicketButton = new() { Text = "Cancel" }, ChooseCompleteTicketButton = new() { Text = "Complete" }, ChooseIncompleteTicketButton = new() { Text = "Incomplete" };
+    private readonly Button CancelInputButton = new() { Text = "Cancel" }, ConfirmInputButton = new() { Text = "Save" };
+
+    private static Label SheetTitle(string text) => new() { Text = text, FontSize = 18, FontAttributes = FontAttributes.Bold };
+
+    private static RadPopup Sheet(RadPopup sheet, params View[] children)
+    {
+        var stack = new VerticalStackLayout { Padding = new Thickness(20), Spacing = 12, BackgroundColor = Colors.White, VerticalOptions = LayoutOptions.End };
+        foreach (var child in children)
+            stack.Children.Add(child);
+        sheet.Content = new Grid { BackgroundColor = Color.FromArgb("#80000000"), Children = { stack } };
+        return sheet;
+    }
+
+    private static HorizontalStackLayout Buttons(params Button[] buttons)
+    {
+        var row = new HorizontalStackLayout { Spacing = 12, HorizontalOptions = LayoutOptions.End };
+        foreach (var button in buttons)
+            row.Children.Add(button);
+        return row;
+    }
+
     private void InitializeComponent()
     {
         var customerHeaderLabel = new Label { FontSize = 20, FontAttributes = FontAttributes.Bold };
@@ -23,7 +62,7 @@ public partial class TicketInfoPage : ContentPage
         var loadingIndicator = new ActivityIndicator();
         loadingIndicator.SetBinding(ActivityIndicator.IsRunningProperty, static (TicketInfoPageViewModel vm) => vm.Loading);
 
-        var productsView = new CollectionView();
+        var productsView = new CollectionView { ItemTemplate = new DataTemplate(() => new ProductListItem()) };
         productsView.SetBinding(ItemsView.ItemsSourceProperty, static (TicketInfoPageViewModel vm) => vm.Products);
 
         var instructionsLabel = new Label();
@@ -104,7 +143,9 @@ public partial class TicketInfoPage : ContentPage
         customerSiteLabel.SetBinding(VisualElement.IsVisibleProperty, static (TicketInfoPageViewModel vm) => vm.CustomerSite, converter: new IsStringNotNullOrEmptyConverter());
         customerSiteLabel.SetBinding(Label.TextProperty, static (TicketInfoPageViewModel vm) => vm.CustomerSite);
 
-        Content = new ScrollView
+        EditSiteNameButton.SetBinding(Button.CommandProperty, static (TicketInfoPageViewModel vm) => vm.EditSiteNameCommand);
+
+        var scrollView = new ScrollView
         {
             Content = new VerticalStackLayout
             {
@@ -135,8 +176,36 @@ public partial class TicketInfoPage : ContentPage
                     customerAddressLine1Label,
                     customerAddressLine2Label,
                     customerSiteHeader,
-                    customerSiteLabel
+                    customerSiteLabel,
+                    CustomerSiteCombo,
+                    new Label { Text = "Site Name", FontAttributes = FontAttributes.Bold },
+                    SiteNameCombo,
+                    SiteNameEntry,
+                    new HorizontalStackLayout { Spacing = 8, Children = { SiteNameLabel, EditSiteNameButton } },
+                    new Label { Text = "Service Kit", FontAttributes = FontAttributes.Bold },
+                    ServiceKitCombo,
+                    new Label { Text = "Service Description", FontAttributes = FontAttributes.Bold },
+                    ServiceDescriptionCombo,
+                    CompleteWorkOrderButton
                 }
+            }
+        };
+
+        Content = new Grid
+        {
+            Children =
+            {
+                scrollView,
+                Sheet(StartTravelSheet, SheetTitle("Start Travel"), new Label { Text = "Start miles" }, StartTravelMilesInput, StartTravelMilesHint,
+                    StartTravelDatePicker, Buttons(CancelStartTravelButton, ConfirmStartTravelButton)),
+                Sheet(IncompleteLocationsSheet, SheetTitle("Incomplete Locations"),
+                    new Label { Text = "Some locations are not complete. Continue anyway?" },
+                    Buttons(CancelIncompleteLocationsButton, ConfirmIncompleteLocationsButton)),
+                Sheet(CompleteTicketSheet, SheetTitle("Complete Ticket"), CompleteTicketDateCombo, CompleteTicketTechCombo,
+                    Buttons(CancelCompleteTicketButton, ChooseIncompleteTicketButton, ChooseCompleteTicketButton)),
+                Sheet(EndTravelSheet, SheetTitle("End Travel"), new Label { Text = "End miles" }, EndTravelMilesInput, EndTravelMilesHint,
+                    EndTravelDatePicker, Buttons(CancelEndTravelButton, ConfirmEndTravelButton)),
+                Sheet(InputSheet, InputSheetTitleLabel, InputSheetValueBox, Buttons(CancelInputButton, ConfirmInputButton))
             }
         };
     }

@@ -55,7 +55,7 @@ public partial class TicketInfoPage : ContentPage
         StartTravelMilesHint.SetBinding(VisualElement.IsVisibleProperty,
             static (TicketInfoPageViewModel viewModel) => viewModel.ShowStartTravelMilesHint);
 
-        StartTravelDatePicker.SetBinding(DatePicker.DateProperty,
+        StartTravelDatePicker.SetBinding(RadDateTimePicker.DateProperty,
             static (TicketInfoPageViewModel viewModel) => viewModel.StartTravelDateTime);
 
         // End Travel panel
@@ -77,7 +77,7 @@ public partial class TicketInfoPage : ContentPage
         EndTravelMilesHint.SetBinding(VisualElement.IsVisibleProperty,
             static (TicketInfoPageViewModel viewModel) => viewModel.ShowEndTravelMilesHint);
 
-        EndTravelDatePicker.SetBinding(DatePicker.DateProperty,
+        EndTravelDatePicker.SetBinding(RadDateTimePicker.DateProperty,
             static (TicketInfoPageViewModel viewModel) => viewModel.EndTravelDateTime);
 
         // Incomplete Locations panel

@@ -8,20 +8,18 @@ public partial class TicketInfoPage : ContentPage
     TicketInfoPageViewModel ViewModel => (TicketInfoPageViewModel)BindingContext;
     bool _isFirstLoad = true;
 
-    public TicketInfoPage(TicketInfoPageViewModel vm)
+    public TicketInfoPage(TicketInfoPageViewModel vm) : this()
     {
-        InitializeComponent();
-
         BindingContext = vm;
 
         var handler = new PropertyChangedEventHandler((_, e) =>
         {
             if (e.PropertyName == nameof(vm.IsInputSheetOpen) && vm.IsInputSheetOpen)
-                InputSheetEntry.Focus();
+                InputSheetValueBox.Focus();
             else if (e.PropertyName == nameof(vm.IsStartTravelSheetOpen) && vm.IsStartTravelSheetOpen)
-                StartTravelMilesEntry.Focus();
+                StartTravelMilesInput.Focus();
             else if (e.PropertyName == nameof(vm.IsEndTravelSheetOpen) && vm.IsEndTravelSheetOpen)
-                EndTravelMilesEntry.Focus();
+                EndTravelMilesInput.Focus();
         });
 
         vm.PropertyChanged += handler;

@@ -1,15 +1,16 @@
 using Microsoft.Maui.Controls.Internals;
 using Telerik.Maui.Controls;
+using TelviRia.ViewModels;
 using TelviRia.Views.Layouts;
 
 namespace TelviRia.Pages;
 
-[XamlFilePath("Pages\\TicketsSummaryPage.xaml")]
 public partial class TicketsSummaryPage : ContentPage
 {
-    public TicketsSummaryPage()
+    public TicketsSummaryPage(TicketsSummaryPageViewModel vm)
     {
         InitializeComponent();
+        BindingContext = vm;
 
         var ticketList = new RadListView()
         {
@@ -24,7 +25,7 @@ public partial class TicketsSummaryPage : ContentPage
         };
         ticketList.SetBinding(RadListView.ItemsSourceProperty, "FilteredTicketGroups");
 
-        // Replaces any content InitializeComponent loaded from the XAML.
-        Content = ticketList;
+        // Goes under the problem chips that InitializeComponent loaded from the XAML.
+        SummaryGrid.Add(ticketList, 0, 1);
     }
 }

@@ -95,7 +95,7 @@ public partial class LocationImagesPageViewModel : ObservableObject
                 await _alertDialogService.ShowConfirmationAsync(AppResources.ErrorCameraNotSupportedTitle,
                     AppResources.ErrorCameraNotSupportedDescription,
                     AppResources.ButtonContinue,
-                    cancelable: true);
+                    isDismissible: true);
             }
         }
     }
@@ -148,7 +148,7 @@ public partial class LocationImagesPageViewModel : ObservableObject
             AppResources.DeleteImageDescription,
             AppResources.DeleteImageConfirmButton,
             AppResources.ButtonCancel,
-            cancelable: true);
+            isDismissible: true);
 
         if (result == true)
         {
@@ -170,12 +170,12 @@ public partial class LocationImagesPageViewModel : ObservableObject
         var currentComments = imageItem.Comments ?? string.Empty;
         var newComments = await _alertDialogService.ShowInputAsync(
             title: AppResources.TitleImageComments,
-            message: AppResources.LabelComments,
-            positiveButton: AppResources.OK,
-            defaultText: currentComments,
-            keyboard: Keyboard.Text,
+            placeholder: AppResources.LabelComments,
+            positiveLabel: AppResources.OK,
+            initialValue: currentComments,
+            type: Keyboard.Text,
             maxLength: 2000,
-            cancelable: true
+            isDismissible: true
         );
 
         if (newComments != null)

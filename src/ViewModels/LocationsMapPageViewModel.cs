@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Maps;
-using TelviRia.Extensions;
 using TelviRia.Models.Domain;
 using TelviRia.Models.Bradezo;
 using TelviRia.Services.WorkOrderQuery;
@@ -31,7 +30,7 @@ public partial class LocationsMapPageViewModel : ObservableObject
     public LocationsMapPageViewModel(IWorkOrderQueryService workOrderQueryService)
     {
         _workOrderQueryService = workOrderQueryService;
-        _mapType = MapType.Street;
+        _mapType = Microsoft.Maui.Maps.MapType.Street;
         // Starts empty so LocationPins is never null, as [NotNull] promises.
         _locationPins = [];
     }
@@ -40,7 +39,7 @@ public partial class LocationsMapPageViewModel : ObservableObject
     private void SwitchMapType()
     {
         // A null MapType switches to Street.
-        MapType = MapType == MapType.Street ? MapType.Satellite : MapType.Street;
+        MapType = MapType == Microsoft.Maui.Maps.MapType.Street ? Microsoft.Maui.Maps.MapType.Satellite : Microsoft.Maui.Maps.MapType.Street;
     }
 
     /// <summary>
@@ -89,7 +88,7 @@ public partial class LocationsMapPageViewModel : ObservableObject
     /// Runs after TicketPK is set, including from the "ticketPK" navigation query; pins are rebuilt
     /// first so FocusOnPins sees the new list.
     /// </summary>
-    private void OnTicketPKChanged(string? oldValue, string? newValue)
+    partial void OnTicketPKChanged(string? oldValue, string? newValue)
     {
         var ticket = _workOrderQueryService.GetTicketContext(newValue).Ticket;
         var locations = ticket.WorkOrderTicketLocations;

@@ -2,8 +2,6 @@ using TelviRia.Config;
 using TelviRia.Exceptions;
 using TelviRia.Models.Api;
 using TelviRia.Models.Domain;
-using TelviRia.Models.Events;
-using TelviRia.Models.Validation;
 using TelviRia.Pages;
 using TelviRia.Resources.Strings;
 using TelviRia.Services.Api;
@@ -83,7 +81,7 @@ namespace TelviRia.ViewModels
                 await FireEventsAsync();
 
                 // Navigate to work orders
-                await Shell.Current.GoToAsync($"//{nameof(WorkOrdersPage)}");
+                await Shell.Current.GoToAsync($"//{nameof(LoginPage)}/{nameof(WorkOrdersPage)}?from=login");
             }
             // User canceled — stay on sign-in page silently
             catch (AuthException ex) when (ex.Reason == AuthFailureReason.UserCancelled) { }

@@ -164,7 +164,11 @@ namespace TelviRia.ViewModels
         {
             // This closes this activity and the ones below it in the task. Nothing is saved or
             // cleared first.
+#if ANDROID
             Platform.CurrentActivity?.FinishAffinity();
+#else
+            Application.Current?.Quit();
+#endif
         }
     }
 }

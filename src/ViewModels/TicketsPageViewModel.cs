@@ -258,6 +258,7 @@ public partial class TicketsPageViewModel : ObservableObject
         {
             FireEvents(ticket);
             ticket.Model.JobTimeStamp = DateTimeOffset.Now;
+            await _storageService.SaveWorkOrders();
             await Shell.Current.GoToAsync($"TicketInfoPage?ticketPK={ticket.Model.WorkOrderTicketPk}");
         }
 

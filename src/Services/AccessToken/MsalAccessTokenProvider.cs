@@ -25,7 +25,9 @@ public class MsalAccessTokenProvider : IAccessTokenProvider
                 true
             )
             .WithRedirectUri($"msal{AppConfigs.MsalClientId}://auth")
+#if ANDROID
             .WithParentActivityOrWindow(() => Platform.CurrentActivity!)
+#endif
             .Build();
     }
 

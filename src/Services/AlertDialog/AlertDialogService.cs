@@ -18,6 +18,7 @@ using TelviRia.Models.Domain;
 using TelviRia.Models.Bradezo;
 using TelviRia.Resources.Strings;
 using TelviRia.Services.EmailService;
+using TelviRia.Services.Events;
 using TelviRia.Views.Dialogs;
 
 namespace TelviRia.Services.AlertDialog
@@ -181,6 +182,7 @@ namespace TelviRia.Services.AlertDialog
             sb.AppendLine($"App Version: {appVersion} (Build {buildNumber})");
             sb.AppendLine($"Device: {deviceManufacturer} {deviceModel}");
             sb.AppendLine($"Platform: {platform} {osVersion}");
+            if (ExceptionReporterService.User != null) sb.AppendLine($"User: {ExceptionReporterService.User}");
             sb.AppendLine();
             sb.AppendLine($"Date: {errorLog.Timestamp:yyyy-MM-dd HH:mm:ss} UTC");
             if (errorLog.ScreenName != null) sb.AppendLine($"Screen: {errorLog.ScreenName}");

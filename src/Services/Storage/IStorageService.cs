@@ -50,9 +50,24 @@ public interface IStorageService : System.ComponentModel.INotifyPropertyChanged
     List<Event> Events { get; set; }
 
     /// <summary>
+    /// Raised while a sign-in is in progress.
+    /// </summary>
+    bool IsBusy { get; set; }
+
+    /// <summary>
     /// Persists work orders.
     /// </summary>
     Task SaveWorkOrders();
+
+    /// <summary>
+    /// Persists the events queue (e.g. after events were marked uploaded).
+    /// </summary>
+    Task SaveEvents();
+
+    /// <summary>
+    /// Removes a technician's record, the work orders and that technician's events.
+    /// </summary>
+    Task DeleteTechnicianAsync(int technicianPK);
 
     /// <summary>
     /// Adds event to Events queue.

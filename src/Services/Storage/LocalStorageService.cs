@@ -38,6 +38,8 @@ public partial class LocalStorageService : ObservableObject, IStorageService, ID
 
     [ObservableProperty] private List<Precipitation> precipitationOptions;
 
+    [ObservableProperty] private bool isBusy;
+
     #endregion
 
     #region Non-Observable Properties
@@ -94,6 +96,23 @@ public partial class LocalStorageService : ObservableObject, IStorageService, ID
     public async Task SaveWorkOrders()
     {
         await SaveToFileAsync(TicketsFileName, WorkOrders);
+    }
+
+    public async Task SaveEvents()
+    {
+        await SaveToFileAsync(EventsFileName, Events);
+    }
+
+    public async Task DeleteTechnicianAsync(int technicianPK)
+    {
+        if (Technician?.TechnicianPK == technicianPK)
+            Technician = null;
+
+        WorkOrders = [];
+        Events = Events?.Where(e => e.TechnicianPK != technicianPK).ToList() ?? [];
+
+        await SaveWorkOrders();
+        await SaveEvents();
     }
     
     public void Clear()

@@ -70,6 +70,7 @@ public class WorkOrderQueryService : IWorkOrderQueryService
 
     public bool HasUnsentData()
     {
+        if (_storageService.Events?.Any(e => e.IsUploaded != true) == true) return true;
         if (_storageService.WorkOrders == null) return false;
 
         foreach (var workOrder in _storageService.WorkOrders)
@@ -89,6 +90,8 @@ public class WorkOrderQueryService : IWorkOrderQueryService
 
     public async Task UploadTickets()
     {
+        await UploadEvents();
+
         if (_storageService.WorkOrders == null) return;
 
         foreach (var workOrder in _storageService.WorkOrders)
@@ -107,6 +110,23 @@ public class WorkOrderQueryService : IWorkOrderQueryService
                     await _apiService.SendWorkOrderTicketAsync(ticket);
                 }
             }
+        }
+    }
+
+    // Events queued while offline (or whose sending failed) go out with the next upload.
+    private async Task UploadEvents()
+    {
+        var unsent = _storageService.Events?.Where(e => e.IsUploaded != true).ToList() ?? [];
+        if (unsent.Count == 0) return;
+
+        try
+        {
+            foreach (var evt in unsent)
+                await _apiService.SendEventAsync(evt);
+        }
+        finally
+        {
+            await _storageService.SaveEvents();
         }
     }
 }

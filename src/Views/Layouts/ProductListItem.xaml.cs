@@ -4,7 +4,6 @@ using TelviRia.ViewModels;
 using FluentValidation;
 using FluentValidation.Results;
 using Microsoft.Maui.Controls.Xaml;
-using Telerik.Maui;
 
 namespace TelviRia.Views.Layouts;
 

@@ -1,0 +1,10 @@
+namespace TelviRia.Exceptions;
+
+public enum AuthFailureReason
+{
+    UserCancelled,
+    SessionInvalid,
+    Transient,
+    InteractionRequired,
+    InvalidCredentials
+}

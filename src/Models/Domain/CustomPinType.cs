@@ -1,0 +1,11 @@
+namespace TelviRia.Models.Domain;
+
+public enum CustomPinType
+{
+    Blue,
+    Green,
+    Orange,
+    Purple,
+    Yellow,
+    GreenArrow
+}

@@ -1,0 +1,9 @@
+namespace TelviRia.Views.Layouts;
+
+public partial class LocationListItem : VerticalStackLayout
+{
+    public LocationListItem()
+    {
+        InitializeComponent();
+    }
+}

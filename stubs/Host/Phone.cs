@@ -1,0 +1,137 @@
+// Stands in for the phone: Android plus MAUI's platform layer. It boots the app as the OS would, gives its window and
+// elements handlers carrying a MauiContext, shows Shell's current page, and performs a user's gestures (see Run).
+using System.Reflection;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Dispatching;
+using TelviRia.Services.AccessToken;
+using TelviRia.Services.Geolocation;
+using TelviRia.Services.Permission;
+
+namespace TelviRia.Host;
+
+public sealed class PhoneOptions
+{
+    public string? ApiUrl;
+    public string DataDir = Path.Combine(Path.GetTempPath(), "telviria-phone-" + Guid.NewGuid().ToString("N")[..8]);
+    public bool Online = true, DenyPermissions, EmailApp = true;
+    public string AppVersion = "1.0", AppBuild = "1";
+    public string TechnicianOid = "11111111-1111-1111-1111-111111111111", TechnicianName = "Alex Rivera", TechnicianEmail = "alex.rivera@telviria.example";
+    public Action<MauiAppBuilder>? Configure;
+}
+
+public sealed partial class Phone : IDisposable
+{
+    public readonly PhoneOptions Options;
+    public readonly UiThread Ui = new();
+    public readonly Device Device;
+    public readonly Gps Gps;
+    public readonly Permissions Permissions;
+    public readonly SignIn SignIn;
+    public MauiApp App = null!;
+    public Window Window = null!;
+    public string ApiUrl = null!;
+    readonly List<string> _log = [];
+    IDisposable? _api;
+
+    Phone(PhoneOptions options)
+    {
+        Options = options;
+        Directory.CreateDirectory(options.DataDir);
+        Device = new Device(options, Log);
+        Permissions = new Permissions(options, Log);
+        Gps = new Gps(Permissions);
+        SignIn = new SignIn(options, Log);
+        Ui.Crashed += e => Log("CRASH " + e);
+    }
+
+    void Log(string line) { lock (_log) _log.Add(line); }
+
+    public static Phone Start(Action<PhoneOptions>? configure = null)
+    {
+        var options = new PhoneOptions();
+        configure?.Invoke(options);
+        var phone = new Phone(options);
+        phone.Ui.Invoke(phone.Boot);
+        return phone;
+    }
+
+    int Boot()
+    {
+        Device.Install();
+        typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.Static | BindingFlags.NonPublic)!
+            .Invoke(null, [(Func<bool>)(() => !Ui.IsDispatchRequired), (Action<Action>)(a => Ui.Dispatch(a))]);
+        DispatcherProvider.SetCurrent(Ui);
+        ApiUrl = Options.ApiUrl ?? StartApi(out _api);
+        App = MauiProgram.CreateMauiApp(b =>
+        {
+            b.Services.AddSingleton<IGeolocationService>(Gps);
+            b.Services.AddSingleton<IPermissionsService>(Permissions);
+            b.Services.AddSingleton<IAccessTokenProvider>(SignIn);
+            b.Services.AddHttpClient<Services.Http.RestClient>(c => c.BaseAddress = new Uri(ApiUrl))
+                .AddHttpMessageHandler(() => new Network(Device));
+            Options.Configure?.Invoke(b);
+        });
+        var context = new MauiContext(App.Services);
+        var application = (Application)App.Services.GetRequiredService<IApplication>();
+        application.Handler = new Handler(context);
+        Window = (Window)((IApplication)application).CreateWindow(new ActivationState(context));
+        Window.Handler = new Handler(context);
+        ((IWindow)Window).Created();
+        ((IWindow)Window).Activated();
+        Present();
+        return 0;
+    }
+
+    // The stub API runs in-process unless PhoneOptions.ApiUrl names one.
+    static string StartApi(out IDisposable? server)
+    {
+        var api = ApiServer.StubApi.Start("http://127.0.0.1:0");
+        server = api;
+        return api.Urls.First() + "/";
+    }
+
+    // Waits until the app is idle; a Shell item it navigated to is then shown, which may start more work.
+    void Settle()
+    {
+        do Ui.WaitIdle(() => Window.Navigation.ModalStack.Count > 0);
+        while (Ui.Invoke(Present));
+    }
+
+    public void Dispose()
+    {
+        Ui.Invoke(() => { ((IWindow)Window).Destroying(); return 0; });
+        App.Dispose();
+        _api?.Dispose();
+    }
+
+    // The phone's network: when offline, requests fail as they would with no connection.
+    sealed class Network(Device device) : DelegatingHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
+            => device.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet ? base.SendAsync(request, ct)
+                : throw new HttpRequestException("Network is unreachable");
+    }
+
+    // What a platform handler gives an element: its MauiContext (Shell builds pages through its services).
+    sealed class Handler(IMauiContext context) : IViewHandler, Microsoft.Maui.Handlers.IWindowHandler
+    {
+        public IElement? VirtualView { get; private set; }
+        public IMauiContext? MauiContext { get; private set; } = context;
+        public object? PlatformView => VirtualView;
+        public bool HasContainer { get; set; }
+        public object? ContainerView => null;
+        IView? IViewHandler.VirtualView => VirtualView as IView;
+        IWindow? Microsoft.Maui.Handlers.IWindowHandler.VirtualView => VirtualView as IWindow;
+        public void SetMauiContext(IMauiContext mauiContext) => MauiContext = mauiContext;
+        public void SetVirtualView(IElement view) => VirtualView = view;
+        public void UpdateValue(string property) { }
+        public void Invoke(string command, object? args = null)
+        {
+            if (command is nameof(IView.Focus) or nameof(IView.Unfocus) && VirtualView is IView view) view.IsFocused = command == nameof(IView.Focus);
+            (args as RetrievePlatformValueRequest<bool>)?.TrySetResult(true);
+        }
+        public void DisconnectHandler() => VirtualView = null;
+        public Size GetDesiredSize(double w, double h) => Size.Zero;
+        public void PlatformArrange(Rect frame) { }
+    }
+}
