@@ -13,6 +13,7 @@ public partial class AppShell : Shell
 
         Navigating += OnShellNavigating;
         Navigated += OnShellNavigated;
+        DescendantAdded += OnDescendantAdded;
         Routing.RegisterRoute("HelpPage", typeof(HelpPage));
         Routing.RegisterRoute("WorkOrdersPage", typeof(WorkOrdersPage));
         Routing.RegisterRoute("TicketsPage", typeof(TicketsPage));
@@ -34,6 +35,17 @@ public partial class AppShell : Shell
         EnvironmentBadge.BackgroundColor = Color.FromArgb("#FDE047"); // Yellow
         EnvironmentLabel.Text = "STAGING";
         EnvironmentLabel.TextColor = Colors.Black;
+    }
+
+    // Every page shows the connectivity banner on top. A first ControlTemplate does not pass the page's
+    // BindingContext on to its content, so it is passed on here.
+    private void OnDescendantAdded(object? sender, ElementEventArgs e)
+    {
+        if (e.Element is ContentPage { ControlTemplate: null } page)
+        {
+            page.ControlTemplate = (ControlTemplate)Resources["ConnectivityBannerTemplate"];
+            SetInheritedBindingContext(page.Content, page.BindingContext);
+        }
     }
 
     // Keep the title label in sync with whatever page is currently active.

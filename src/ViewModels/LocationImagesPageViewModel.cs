@@ -105,7 +105,7 @@ public partial class LocationImagesPageViewModel : ObservableObject
     {
         if (await permissionsService.RequestPhotoLibraryPermissionAsync())
         {
-            var photos = await MediaPicker.Default.PickPhotosAsync();
+            var photos = await MediaPicker.Default.PickPhotosAsync(new MediaPickerOptions { SelectionLimit = MAX_IMAGES - LocationImages.Count });
             if (photos != null)
             {
                 foreach (var photo in photos)
@@ -118,7 +118,7 @@ public partial class LocationImagesPageViewModel : ObservableObject
 
     private async Task ProcessAndAddPhoto(FileResult photo)
     {
-        using var sourceStream = await photo.OpenReadAsync();
+        using var sourceStream = File.OpenRead(photo.FullPath);
         using var memoryStream = new MemoryStream();
         await sourceStream.CopyToAsync(memoryStream);
         var bytes = memoryStream.ToArray();

@@ -110,6 +110,10 @@ public partial class WorkOrdersPageViewModel : ObservableObject
     /// </summary>
     public async Task<bool> ConfirmExitAsync()
     {
+        // Going back while a sheet is open dismisses it.
+        if (_exitTcs?.TrySetResult(false) == true)
+            return false;
+
         _exitTcs = new TaskCompletionSource<bool?>();
         if (_workOrderQueryService.HasUnsentData())
             IsUnsentDataSheetOpen = true;

@@ -1,6 +1,5 @@
 // Stands in for the phone's GPS receiver, the OS permission prompt and Entra ID sign-in (the MSAL broker),
 // registered over the app's own services through MauiProgram.CreateMauiApp(configure).
-using System.Text;
 using System.Text.Json;
 using TelviRia.Exceptions;
 using TelviRia.Services.AccessToken;
@@ -30,11 +29,15 @@ public sealed class Gps(Permissions permissions) : IGeolocationService
     public Task StopAsync() { _tracking = false; return Task.CompletedTask; }
 }
 
+// Android prompts only until a permission is granted: a grant is logged once, each denial every time.
 public sealed class Permissions(PhoneOptions options, Action<string> log) : IPermissionsService
 {
+    readonly HashSet<string> _granted = [];
+
     Task<bool> Ask(string what)
     {
-        log($"permission {what}: {(options.DenyPermissions ? "denied" : "granted")}");
+        if (options.DenyPermissions) _granted.Remove(what);
+        if (options.DenyPermissions || _granted.Add(what)) log($"permission {what}: {(options.DenyPermissions ? "denied" : "granted")}");
         return Task.FromResult(!options.DenyPermissions);
     }
     public Task<bool> CheckLocationPermissionAsync() => Task.FromResult(!options.DenyPermissions);
@@ -43,10 +46,11 @@ public sealed class Permissions(PhoneOptions options, Action<string> log) : IPer
     public Task<bool> RequestPhotoLibraryPermissionAsync() => Ask("photos");
 }
 
-// Signs the technician of PhoneOptions in; the token is an unsigned JWT carrying the claims Entra would.
+// Signs the technician of PhoneOptions in; the token is an unsigned JWT carrying the claims Entra would. Like MSAL's
+// token cache, the signed-in account outlives a restart (a file in the data folder).
 public sealed class SignIn(PhoneOptions options, Action<string> log) : IAccessTokenProvider
 {
-    string? _token;
+    string Account => Path.Combine(options.DataDir, "account");
     public bool CancelNext;
 
     public Task<string> AcquireTokenInteractiveAsync()
@@ -55,16 +59,17 @@ public sealed class SignIn(PhoneOptions options, Action<string> log) : IAccessTo
         {
             CancelNext = false;
             log("sign-in cancelled");
-            throw new AuthException(AuthFailureReason.UserCancelled, null);
+            throw new AuthException("The user cancelled the sign-in.", AuthFailureReason.UserCancelled);
         }
         log("signed in as " + options.TechnicianEmail);
-        return Task.FromResult(_token = Token());
+        File.WriteAllText(Account, options.TechnicianEmail);
+        return Task.FromResult(Token());
     }
 
-    public Task<string> AcquireTokenSilentAsync()
-        => _token != null ? Task.FromResult(_token = Token()) : throw new AuthException(AuthFailureReason.InteractionRequired, null);
+    public Task<string> AcquireTokenSilentAsync() => File.Exists(Account)
+        ? Task.FromResult(Token()) : throw new AuthException("No account is signed in.", AuthFailureReason.InteractionRequired);
 
-    public Task ClearTokens() { _token = null; return Task.CompletedTask; }
+    public Task ClearTokens() { File.Delete(Account); return Task.CompletedTask; }
 
     string Token()
     {

@@ -13,7 +13,7 @@ using Microsoft.Maui.Storage;
 namespace TelviRia.Host;
 
 public sealed class Device(PhoneOptions options, Action<string> log) : IPreferences, IFileSystem, IAppInfo, IDeviceInfo,
-    IConnectivity, IMediaPicker, IEmail, IPhoneDialer, IDeviceDisplay, ILauncher
+    IConnectivity, IMediaPicker, IEmail, IPhoneDialer, IDeviceDisplay
 {
     public readonly List<EmailMessage> Emails = [];
     public readonly List<string> Dialled = [];
@@ -29,7 +29,7 @@ public sealed class Device(PhoneOptions options, Action<string> log) : IPreferen
         foreach (var (type, setter) in new[] { (typeof(Preferences), "SetDefault"), (typeof(FileSystem), "SetCurrent"),
                      (typeof(AppInfo), "SetCurrent"), (typeof(DeviceInfo), "SetCurrent"), (typeof(Connectivity), "SetCurrent"),
                      (typeof(MediaPicker), "SetDefault"), (typeof(Email), "SetDefault"), (typeof(PhoneDialer), "SetDefault"),
-                     (typeof(DeviceDisplay), "SetCurrent"), (typeof(Launcher), "SetDefault"), })
+                     (typeof(DeviceDisplay), "SetCurrent") })
             type.GetMethod(setter, BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, [this]);
     }
 
@@ -131,9 +131,4 @@ public sealed class Device(PhoneOptions options, Action<string> log) : IPreferen
     public bool KeepScreenOn { get => _keepScreenOn; set { if (_keepScreenOn != value) log("keep screen on: " + value); _keepScreenOn = value; } }
     public DisplayInfo MainDisplayInfo => new(1080, 2400, 2.625, DisplayOrientation.Portrait, DisplayRotation.Rotation0);
     public event EventHandler<DisplayInfoChangedEventArgs>? MainDisplayInfoChanged { add { } remove { } }
-
-    public Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(true);
-    public Task<bool> OpenAsync(Uri uri) { log("opened " + uri); return Task.FromResult(true); }
-    public Task<bool> OpenAsync(OpenFileRequest request) { log("opened file " + request.File?.FullPath); return Task.FromResult(true); }
-    public Task<bool> TryOpenAsync(Uri uri) => OpenAsync(uri);
 }

@@ -30,8 +30,9 @@ public sealed partial class Phone : IDisposable
     public MauiApp App = null!;
     public Window Window = null!;
     public string ApiUrl = null!;
+    // The stub API, run in-process unless PhoneOptions.ApiUrl names one.
+    public Microsoft.AspNetCore.Builder.WebApplication? Api;
     readonly List<string> _log = [];
-    IDisposable? _api;
 
     Phone(PhoneOptions options)
     {
@@ -61,7 +62,8 @@ public sealed partial class Phone : IDisposable
         typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.Static | BindingFlags.NonPublic)!
             .Invoke(null, [(Func<bool>)(() => !Ui.IsDispatchRequired), (Action<Action>)(a => Ui.Dispatch(a))]);
         DispatcherProvider.SetCurrent(Ui);
-        ApiUrl = Options.ApiUrl ?? StartApi(out _api);
+        if (Options.ApiUrl == null) Api = ApiServer.StubApi.Start("http://127.0.0.1:0");
+        ApiUrl = Options.ApiUrl ?? Api!.Urls.First() + "/";
         App = MauiProgram.CreateMauiApp(b =>
         {
             b.Services.AddSingleton<IGeolocationService>(Gps);
@@ -82,14 +84,6 @@ public sealed partial class Phone : IDisposable
         return 0;
     }
 
-    // The stub API runs in-process unless PhoneOptions.ApiUrl names one.
-    static string StartApi(out IDisposable? server)
-    {
-        var api = ApiServer.StubApi.Start("http://127.0.0.1:0");
-        server = api;
-        return api.Urls.First() + "/";
-    }
-
     // Waits until the app is idle; a Shell item it navigated to is then shown, which may start more work.
     void Settle()
     {
@@ -101,7 +95,7 @@ public sealed partial class Phone : IDisposable
     {
         Ui.Invoke(() => { ((IWindow)Window).Destroying(); return 0; });
         App.Dispose();
-        _api?.Dispose();
+        Api?.DisposeAsync().AsTask().GetAwaiter().GetResult();
     }
 
     // The phone's network: when offline, requests fail as they would with no connection.
@@ -117,11 +111,11 @@ public sealed partial class Phone : IDisposable
     {
         public IElement? VirtualView { get; private set; }
         public IMauiContext? MauiContext { get; private set; } = context;
-        public object? PlatformView => VirtualView;
+        public object PlatformView => VirtualView!;
         public bool HasContainer { get; set; }
         public object? ContainerView => null;
         IView? IViewHandler.VirtualView => VirtualView as IView;
-        IWindow? Microsoft.Maui.Handlers.IWindowHandler.VirtualView => VirtualView as IWindow;
+        IWindow Microsoft.Maui.Handlers.IWindowHandler.VirtualView => (IWindow)VirtualView!;
         public void SetMauiContext(IMauiContext mauiContext) => MauiContext = mauiContext;
         public void SetVirtualView(IElement view) => VirtualView = view;
         public void UpdateValue(string property) { }

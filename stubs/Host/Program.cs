@@ -1,4 +1,5 @@
-// Stands in for the phone's screen and finger: starts the app on the host phone and reads one command a line.
+// Stands in for the phone's screen and finger: starts the app on the host phone and reads one command a line
+// (see Phone.Run); args: [--api URL] [--data DIR].
 using TelviRia.Host;
 
 using var phone = Phone.Start(o =>
@@ -9,4 +10,7 @@ using var phone = Phone.Start(o =>
 });
 Console.WriteLine(phone.Show());
 while (Console.ReadLine() is { } line && !line.Trim().Equals("quit", StringComparison.OrdinalIgnoreCase))
-    if (line.Trim().Length > 0) Console.WriteLine(phone.Run(line));
+{
+    try { Console.WriteLine(phone.Run(line)); }
+    catch (Exception e) { Console.WriteLine("! " + e.Message); }
+}

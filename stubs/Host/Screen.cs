@@ -22,7 +22,7 @@ public sealed partial class Phone
         else Ui.Invoke(() =>
         {
             try { Do(verb, rest); }
-            catch (Exception e) when (e is InvalidOperationException or FormatException or IndexOutOfRangeException) { Log("! " + e.Message); }
+            catch (Exception e) { Log(e is InvalidOperationException or FormatException or IndexOutOfRangeException ? "! " + e.Message : "CRASH " + e); }
             return 0;
         });
         Settle();
@@ -100,41 +100,43 @@ public sealed partial class Phone
         return sb.ToString().TrimEnd();
     }
 
-    static string ItemText(ToolbarItem t) => t.Text is { Length: > 0 } text ? text : (t.IconImageSource as FileImageSource)?.File ?? "?";
+    static string ItemText(ToolbarItem t) => t.Text is { Length: > 0 } text ? text
+        : t.IconImageSource switch { FileImageSource f => f.File, FontImageSource f => Glyphs(f.Glyph)!, _ => "?" };
 
     void Draw(StringBuilder sb, Element e, string indent)
     {
         if (Visit(e) is not { } children) return;
-        var line = e switch
-        {
-            Label l => LabelText(l),
-            Button b => $"[{b.Text}]" + (Enabled(b) ? "" : " (disabled)"),
-            InputView i => $"entry \"{i.Text}\"" + (string.IsNullOrEmpty(i.Placeholder) ? "" : $" ({i.Placeholder})"),
-            CheckBox c => c.IsChecked ? "[x]" : "[ ]",
-            Switch s => s.IsToggled ? "(on)" : "(off)",
-            Picker p => $"picker {p.Title}: {p.SelectedItem}",
-            DatePicker d => $"date {d.Date:yyyy-MM-dd}",
-            TimePicker t => $"time {t.Time:hh\\:mm}",
-            ActivityIndicator { IsRunning: true } => "(busy)",
-            RadComboBox c => $"combo: {c.Text}",
-            RadDateTimePicker d => $"date: {d.Date:yyyy-MM-dd HH:mm}",
-            RadPopup => "sheet:",
-            _ => null,
-        };
-        if (!string.IsNullOrEmpty(line)) sb.AppendLine(indent + line);
+        if (Line(e) is { Length: > 0 } line) sb.AppendLine(indent + line);
+        if (e is RadPopup) sb.AppendLine(indent + "sheet:");
         if (e is ItemsView list)
         {
             sb.AppendLine(indent + "list:");
-            foreach (var (row, n) in Rows().Where(r => r.list == list).Select((r, _) => (r.row, r.n)))
-                sb.AppendLine($"{indent}  {n}. {string.Join(" | ", Texts(row))}");
-            return;
+            var numbers = Rows().Where(r => r.list == list).ToDictionary(r => r.row, r => r.n);
+            foreach (var (item, row) in ListRows(list))
+                sb.AppendLine($"{indent}  {(item == null ? "#" : numbers.TryGetValue(row, out var n) ? n + "." : "-")} {string.Join(" | ", Texts(row))}");
         }
-        foreach (var child in children) Draw(sb, child, line == "sheet:" ? indent + "  " : indent);
+        foreach (var child in children) Draw(sb, child, e is RadPopup ? indent + "  " : indent);
     }
+
+    static string? Line(Element e) => e switch
+    {
+        Label l => Glyphs(l.FormattedText is { } f ? string.Concat(f.Spans.Select(s => s.Text)) : l.Text)?.Trim(),
+        Button b => $"[{Glyphs(b.Text)}]" + (Enabled(b) ? "" : " (disabled)"),
+        InputView i => $"entry \"{i.Text}\"" + (string.IsNullOrEmpty(i.Placeholder) ? "" : $" ({i.Placeholder})"),
+        Switch s => s.IsToggled ? "(on)" : "(off)",
+        Picker p => $"picker {p.Title}: {p.SelectedItem}",
+        ActivityIndicator { IsRunning: true } => "(busy)",
+        RadComboBox c => $"combo: {c.Text}",
+        RadDateTimePicker d => $"date: {d.Date:yyyy-MM-dd HH:mm}",
+        _ => null,
+    };
+
+    List<string> Texts(Element e) => All([e]).Select(Line).OfType<string>().Where(t => t.Length > 0).ToList();
 
     static string Shown(RadComboBox c, object item) => (c.DisplayMemberPath == null ? item : item.GetType().GetProperty(c.DisplayMemberPath)?.GetValue(item))?.ToString() ?? "";
 
-    static string? LabelText(Label l) => l.FormattedText is { } f ? string.Concat(f.Spans.Select(s => s.Text)) : l.Text;
+    // Icon-font glyphs (private use area) are shown by their code.
+    static string? Glyphs(string? text) => text == null ? null : string.Concat(text.Select(c => c is >= '\uE000' and <= '\uF8FF' ? $"<{(int)c:X4}>" : c.ToString()));
 
     // The visible children of an element (null if it is not shown); gives it a handler on the way, as a platform would.
     Element[]? Visit(Element e)
@@ -144,37 +146,47 @@ public sealed partial class Phone
         return e is ItemsView ? [] : ((IVisualTreeElement)e).GetVisualChildren().OfType<Element>().ToArray();
     }
 
-    List<string> Texts(Element e)
-    {
-        var texts = new List<string>();
-        void Walk(Element x)
-        {
-            if (Visit(x) is not { } children) return;
-            var t = x switch { Label l => LabelText(l), Button b => $"[{b.Text}]", InputView i => i.Text, _ => null };
-            if (!string.IsNullOrWhiteSpace(t)) texts.Add(t.Trim());
-            foreach (var c in children) Walk(c);
-        }
-        Walk(e);
-        return texts;
-    }
-
     // --- lists: each row realised from the list's ItemTemplate with its item as BindingContext ---
 
-    IEnumerable<(ItemsView list, object item, View row, int n)> Rows()
+    IEnumerable<(ItemsView list, View row, int n)> Rows()
     {
         var n = 0;
         foreach (var list in All(Layer()).OfType<ItemsView>())
-            foreach (var item in list.ItemsSource?.Cast<object>() ?? [])
-                yield return (list, item, RowView(list, item), ++n);
+            foreach (var (item, row) in ListRows(list))
+                if (item != null) yield return (list, row, ++n);
     }
 
-    View RowView(ItemsView list, object item)
+    // A list's rows: its items (a carousel only its current one), or for a grouped list each group's header
+    // (item null) followed by the group's items.
+    IEnumerable<(object? item, View row)> ListRows(ItemsView list)
+    {
+        var source = list.ItemsSource?.Cast<object>() ?? [];
+        if (list is GroupableItemsView { IsGrouped: true } grouped)
+            foreach (var group in source)
+            {
+                if (grouped.GroupHeaderTemplate != null) yield return (null, RowView(list, group, grouped.GroupHeaderTemplate));
+                foreach (var item in (System.Collections.IEnumerable)group) yield return (item, RowView(list, item, list.ItemTemplate));
+            }
+        else
+            foreach (var item in list is CarouselView c ? source.Skip(c.Position).Take(1) : source)
+                yield return (item, RowView(list, item, list.ItemTemplate));
+    }
+
+    View RowView(ItemsView list, object item, DataTemplate? template)
     {
         if (_rows.TryGetValue((list, item), out var row)) return row;
-        var template = list.ItemTemplate is DataTemplateSelector s ? s.SelectTemplate(item, list) : list.ItemTemplate;
-        row = template?.CreateContent() as View ?? new Label { Text = item.ToString() };
-        row.BindingContext = item;
-        row.Parent = list;
+        row = (template is DataTemplateSelector s ? s.SelectTemplate(item, list) : template)?.CreateContent() as View ?? new Label { Text = item.ToString() };
+        // The item becomes the row's context before the row joins the list, unless the row binds its own from it.
+        if (row.IsSet(BindableObject.BindingContextProperty))
+        {
+            row.Parent = list;
+            BindableObject.SetInheritedBindingContext(row, item);
+        }
+        else
+        {
+            row.BindingContext = item;
+            row.Parent = list;
+        }
         return _rows[(list, item)] = row;
     }
 
@@ -182,8 +194,14 @@ public sealed partial class Phone
 
     // --- finding and pressing ---
 
-    // What the finger can reach: the top modal page, else the page with its toolbar and title bar.
-    Element[] Layer() => Modal is { } m ? [m] : Current is { } p ? TitleBar(p) is { } t ? [p, t] : [p] : [];
+    // What the finger can reach: the top modal page, else an open sheet, else the page with its toolbar and title bar.
+    Element[] Layer()
+    {
+        if (Modal is { } modal) return [modal];
+        if (Current is not { } page) return [];
+        var sheets = All([page]).OfType<RadPopup>().ToArray<Element>();
+        return sheets.Length > 0 ? sheets : TitleBar(page) is { } bar ? [page, bar] : [page];
+    }
 
     IEnumerable<Element> All(IEnumerable<Element> roots)
     {
@@ -193,20 +211,19 @@ public sealed partial class Phone
             yield return root;
             foreach (var e in All(children)) yield return e;
             if (root is ItemsView list)
-                foreach (var item in list.ItemsSource?.Cast<object>() ?? [])
-                    foreach (var e in All([RowView(list, item)])) yield return e;
+                foreach (var e in All(ListRows(list).Select(r => r.row))) yield return e;
         }
     }
 
-    static bool Pressable(Element e) => e is IButton or CheckBox or Switch or RadioButton
+    static bool Pressable(Element e) => e is IButton or Switch
         || e is View v && (v.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || v.Behaviors.Any(LongPressable));
 
     static bool LongPressable(Behavior b) => b.GetType().GetMethod("LongPress", System.Type.EmptyTypes) != null;
 
     Element? Find(string text)
     {
-        var candidates = All(Layer()).Where(Pressable).Select(e => (e, text: string.Join(" ", Texts(e))))
-            .Concat((Modal == null ? Current?.ToolbarItems ?? [] : []).Select(t => (e: (Element)t, text: ItemText(t))))
+        var candidates = All(Layer()).Where(Pressable).Select(e => (e, text: string.Join(" ", Texts(e is Switch ? e.Parent : e))))
+            .Concat((Layer().Contains(Current) ? Current!.ToolbarItems : []).Select(t => (e: (Element)t, text: ItemText(t))))
             .ToList();
         return candidates.Where(c => c.text.Equals(text, StringComparison.OrdinalIgnoreCase))
             .Concat(candidates.Where(c => c.text.Contains(text, StringComparison.OrdinalIgnoreCase)).OrderBy(c => c.text.Length))
@@ -230,9 +247,7 @@ public sealed partial class Phone
         {
             case ToolbarItem t: ((IMenuItemController)t).Activate(); break;
             case IButton b: b.Pressed(); b.Released(); b.Clicked(); break;
-            case CheckBox c: c.IsChecked = !c.IsChecked; break;
             case Switch s: s.IsToggled = !s.IsToggled; break;
-            case RadioButton r: r.IsChecked = true; break;
             case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } tap:
                 SendTapped.Invoke(tap, [view, null]);
                 break;
@@ -250,18 +265,15 @@ public sealed partial class Phone
         var at = rest.LastIndexOf(" into ", StringComparison.OrdinalIgnoreCase);
         if (at < 0) throw new InvalidOperationException("type TEXT into NAME|PLACEHOLDER|N");
         var (text, target) = (rest[..at], rest[(at + 6)..].Trim());
-        var inputs = All(Layer()).Where(e => e is InputView or Picker or DatePicker or TimePicker or RadComboBox or RadDateTimePicker).ToList();
+        var inputs = All(Layer()).Where(e => e is InputView or Picker or RadComboBox or RadDateTimePicker).ToList();
+        var named = (Modal ?? Current) is { } page ? Microsoft.Maui.Controls.Internals.NameScope.GetNameScope(page)?.FindByName(target) as Element : null;
         var field = int.TryParse(target, out var n) ? inputs.ElementAtOrDefault(n - 1)
-            : Layer().Select(l => Microsoft.Maui.Controls.Internals.NameScope.GetNameScope(l)?.FindByName(target)).OfType<Element>().FirstOrDefault(inputs.Contains)
-              ?? inputs.FirstOrDefault(i => i is InputView iv && string.Equals(iv.Placeholder, target, StringComparison.OrdinalIgnoreCase))
-              ?? inputs.FirstOrDefault(i => i.AutomationId == target);
+            : inputs.FirstOrDefault(i => i == named || i is InputView iv && string.Equals(iv.Placeholder, target, StringComparison.OrdinalIgnoreCase) || i.AutomationId == target);
         switch (field)
         {
             case null: throw new InvalidOperationException($"no entry \"{target}\"");
             case InputView i: i.Focus(); i.Text = text; i.Unfocus(); break;
             case Picker p: p.SelectedIndex = p.Items.IndexOf(p.Items.First(x => x.Equals(text, StringComparison.OrdinalIgnoreCase))); break;
-            case DatePicker d: d.Date = DateTime.Parse(text); break;
-            case TimePicker t: t.Time = TimeSpan.Parse(text); break;
             case RadDateTimePicker d: d.Date = DateTime.Parse(text); break;
             case RadComboBox c: c.SelectedItem = c.ItemsSource!.Cast<object>().First(x => Shown(c, x).Equals(text, StringComparison.OrdinalIgnoreCase)); break;
         }

@@ -8,7 +8,7 @@ namespace TelviRia.Host;
 
 public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
 {
-    readonly BlockingCollection<Action> _queue = new();
+    readonly BlockingCollection<(Action work, bool counts)> _queue = new();
     readonly Thread _thread;
     readonly Stopwatch _clock = Stopwatch.StartNew();
     int _pending, _asyncVoids;
@@ -25,31 +25,35 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
     void Loop()
     {
         SetSynchronizationContext(this);
-        foreach (var work in _queue.GetConsumingEnumerable())
+        foreach (var (work, counts) in _queue.GetConsumingEnumerable())
         {
             try { work(); }
             catch (Exception e) { Crashed?.Invoke(e); }
-            finally { _lastWorkMs = _clock.ElapsedMilliseconds; Interlocked.Decrement(ref _pending); }
+            finally
+            {
+                if (counts) { _lastWorkMs = _clock.ElapsedMilliseconds; Interlocked.Decrement(ref _pending); }
+            }
         }
     }
 
-    void Enqueue(Action work)
+    // Work that "counts" keeps the app from being idle; timer ticks and the host's own looks do not.
+    void Enqueue(Action work, bool counts = true)
     {
-        Interlocked.Increment(ref _pending);
-        _queue.Add(work);
+        if (counts) Interlocked.Increment(ref _pending);
+        _queue.Add((work, counts));
     }
 
-    public T Invoke<T>(Func<T> func)
+    public T Invoke<T>(Func<T> func, bool counts = true)
     {
         if (!IsDispatchRequired) return func();
         var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-        Enqueue(() => { try { done.SetResult(func()); } catch (Exception e) { done.SetException(e); } });
+        Enqueue(() => { try { done.SetResult(func()); } catch (Exception e) { done.SetException(e); } }, counts);
         return done.Task.GetAwaiter().GetResult();
     }
 
     // Idle: nothing queued, nothing ran for quietMs, and no async void (event handler, command) is still running;
     // one still awaiting after patienceMs of quiet is taken to wait on the user (an open popup) or on a timer.
-    public void WaitIdle(Func<bool> waitsOnUser, int quietMs = 120, int patienceMs = 2000, int maxMs = 30000)
+    public void WaitIdle(Func<bool> waitsOnUser, int quietMs = 120, int patienceMs = 1500, int maxMs = 30000)
     {
         var start = _clock.ElapsedMilliseconds;
         while (_clock.ElapsedMilliseconds - start < maxMs)
@@ -57,7 +61,7 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
             Thread.Sleep(15);
             var quiet = _clock.ElapsedMilliseconds - Interlocked.Read(ref _lastWorkMs);
             if (_pending > 0 || quiet < quietMs) continue;
-            if (_asyncVoids == 0 || quiet >= patienceMs || (quiet >= 3 * quietMs && Invoke(waitsOnUser))) return;
+            if (_asyncVoids == 0 || quiet >= patienceMs || (quiet >= 3 * quietMs && Invoke(waitsOnUser, false))) return;
         }
     }
 
@@ -91,12 +95,12 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
         public void Start()
         {
             Stop();
-            _timer = new System.Threading.Timer(_ => ui.Dispatch(() =>
+            _timer = new System.Threading.Timer(_ => ui.Enqueue(() =>
             {
                 if (!IsRunning) return;
                 if (!IsRepeating) Stop();
                 Tick?.Invoke(this, EventArgs.Empty);
-            }), null, Interval, IsRepeating ? Interval : Timeout.InfiniteTimeSpan);
+            }, false), null, Interval, IsRepeating ? Interval : Timeout.InfiniteTimeSpan);
         }
 
         public void Stop() { _timer?.Dispose(); _timer = null; }

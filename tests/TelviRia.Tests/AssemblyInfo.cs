@@ -1,0 +1,2 @@
+// The app runs on one phone at a time: MAUI's Application, Shell and Essentials are process-wide.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
