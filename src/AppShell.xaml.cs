@@ -45,6 +45,9 @@ public partial class AppShell : Shell
         {
             page.ControlTemplate = (ControlTemplate)Resources["ConnectivityBannerTemplate"];
             SetInheritedBindingContext(page.Content, page.BindingContext);
+            // and the help button, unless the page hides it or carries its own help icon.
+            if (page is not IHideHelpButton && !page.ToolbarItems.Any(t => t.IconImageSource is FileImageSource { File: "icon_help.svg" }))
+                page.ToolbarItems.Insert(0, new Views.Controls.HelpToolbarItem());
         }
     }
 

@@ -149,6 +149,8 @@ namespace TelviRia.ViewModels
             // This drops the unsent work orders and then all stored state before returning to
             // sign-in. Nothing is backed up here.
             _storageService.WorkOrders = new(); // Clear work orders
+            // Saved now: Clear() cancels the pending save, which would leave the unsent work on file.
+            await _storageService.SaveWorkOrders();
 
             _storageService.Clear();
 

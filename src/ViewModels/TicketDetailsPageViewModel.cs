@@ -142,6 +142,12 @@ namespace TelviRia.ViewModels
             LandingRateErrorText = null;
         }
 
+        partial void OnCommentsChanged(string value)
+        {
+            if (_isInitializing || _ticket == null) return;
+            _ticket.Comments = value;
+        }
+
         private bool ValidateFields()
         {
             var commute = _workOrder?.WorkOrderCommutes.FirstOrDefault(c => c.WorkOrderTicketPk == _ticket?.WorkOrderTicketPk);

@@ -211,7 +211,10 @@ public partial class TicketsPageViewModel : ObservableObject
         if (value.Model.JobStatus != "NotStarted")
             return;
 
-        if (value.Model.IsEndangeredSpecies)
+        // A started ticket (its start is stamped) reopens without asking or stamping again.
+        if (value.Model.JobTimeStamp != null)
+            await Shell.Current.GoToAsync($"TicketInfoPage?ticketPK={value.Model.WorkOrderTicketPk}");
+        else if (value.Model.IsEndangeredSpecies)
             await ShowConfirmEspAsync(value);
         else
             await ShowConfirmStartAsync(value);

@@ -14,9 +14,9 @@ public sealed class Gps(Permissions permissions) : IGeolocationService
     public Location? LastKnown { get; set; }
     public event EventHandler<Location>? LocationUpdated;
 
-    public void Fix(double latitude, double longitude)
+    public void Fix(double latitude, double longitude, double? course = null, double? speed = null)
     {
-        LastKnown = new Location(latitude, longitude) { Accuracy = 5, Timestamp = DateTimeOffset.Now };
+        LastKnown = new Location(latitude, longitude) { Accuracy = 5, Course = course, Speed = speed, Timestamp = DateTimeOffset.Now };
         if (_tracking) LocationUpdated?.Invoke(this, LastKnown);
     }
 

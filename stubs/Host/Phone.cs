@@ -70,12 +70,12 @@ public sealed partial class Phone : IDisposable
             b.Services.AddSingleton<IPermissionsService>(Permissions);
             b.Services.AddSingleton<IAccessTokenProvider>(SignIn);
             b.Services.AddHttpClient<Services.Http.RestClient>(c => c.BaseAddress = new Uri(ApiUrl))
-                .AddHttpMessageHandler(() => new Network(Device));
+                .AddHttpMessageHandler(() => new Network(Device, Ui));
             Options.Configure?.Invoke(b);
         });
         var context = new MauiContext(App.Services);
         var application = (Application)App.Services.GetRequiredService<IApplication>();
-        application.Handler = new Handler(context);
+        application.Handler = new Handler(context, Log);
         Window = (Window)((IApplication)application).CreateWindow(new ActivationState(context));
         Window.Handler = new Handler(context);
         ((IWindow)Window).Created();
@@ -87,7 +87,7 @@ public sealed partial class Phone : IDisposable
     // Waits until the app is idle; a Shell item it navigated to is then shown, which may start more work.
     void Settle()
     {
-        do Ui.WaitIdle(() => Window.Navigation.ModalStack.Count > 0);
+        do Ui.WaitIdle(() => Modal != null || Current is { } page && All([page]).OfType<Telerik.Maui.Controls.RadPopup>().Any());
         while (Ui.Invoke(Present));
     }
 
@@ -99,15 +99,20 @@ public sealed partial class Phone : IDisposable
     }
 
     // The phone's network: when offline, requests fail as they would with no connection.
-    sealed class Network(Device device) : DelegatingHandler
+    // A request in flight keeps the phone from counting as idle.
+    sealed class Network(Device device, UiThread ui) : DelegatingHandler
     {
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
-            => device.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet ? base.SendAsync(request, ct)
-                : throw new HttpRequestException("Network is unreachable");
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
+        {
+            if (device.NetworkAccess != Microsoft.Maui.Networking.NetworkAccess.Internet)
+                throw new HttpRequestException("Network is unreachable");
+            ui.Hold(1);
+            try { return await base.SendAsync(request, ct); } finally { ui.Hold(-1); }
+        }
     }
 
     // What a platform handler gives an element: its MauiContext (Shell builds pages through its services).
-    sealed class Handler(IMauiContext context) : IViewHandler, Microsoft.Maui.Handlers.IWindowHandler
+    sealed class Handler(IMauiContext context, Action<string>? log = null) : IViewHandler, Microsoft.Maui.Handlers.IWindowHandler
     {
         public IElement? VirtualView { get; private set; }
         public IMauiContext? MauiContext { get; private set; } = context;
@@ -121,6 +126,7 @@ public sealed partial class Phone : IDisposable
         public void UpdateValue(string property) { }
         public void Invoke(string command, object? args = null)
         {
+            if (command == "Terminate") log?.Invoke("app closed");
             if (command is nameof(IView.Focus) or nameof(IView.Unfocus) && VirtualView is IView view) view.IsFocused = command == nameof(IView.Focus);
             (args as RetrievePlatformValueRequest<bool>)?.TrySetResult(true);
         }

@@ -10,7 +10,7 @@ public sealed partial class Phone
     static readonly MethodInfo SendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!;
     readonly Dictionary<(object list, object item), View> _rows = [];
 
-    // Commands: show | click TEXT | tap N | longpress N | type TEXT into NAME|PLACEHOLDER|N | back | gps LAT LON
+    // Commands: show | click TEXT | tap N | longpress N | type TEXT into NAME|PLACEHOLDER|N | back | gps LAT LON [COURSE [SPEED]]
     // | offline | online | photo PATH | wait SECONDS | deny-permission | grant-permission | cancel-signin
     public string Run(string command)
     {
@@ -43,7 +43,7 @@ public sealed partial class Phone
             case "back": Back(); break;
             case "gps":
                 var ll = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-                Gps.Fix(ll[0], ll[1]);
+                Gps.Fix(ll[0], ll[1], ll.Length > 2 ? ll[2] : null, ll.Length > 3 ? ll[3] : null);
                 break;
             case "offline" or "online": Device.SetOnline(verb == "online"); break;
             case "photo": Device.Photos.Enqueue(Path.GetFullPath(rest)); break;
@@ -88,7 +88,7 @@ public sealed partial class Phone
             if (TitleBar(page) is { } titleView)
                 sb.AppendLine("title: " + string.Join(" | ", Texts(titleView)));
             if (page.ToolbarItems.Count > 0)
-                sb.AppendLine("toolbar: " + string.Join(" ", page.ToolbarItems.Select(t => $"[{ItemText(t)}]")));
+                sb.AppendLine("toolbar: " + string.Join(" ", page.ToolbarItems.Select(t => $"[{ItemText(t)}]" + (t.IsEnabled ? "" : " (disabled)"))));
             Draw(sb, page, "");
         }
         foreach (var modal in Window.Navigation.ModalStack)
@@ -139,9 +139,14 @@ public sealed partial class Phone
     static string? Glyphs(string? text) => text == null ? null : string.Concat(text.Select(c => c is >= '\uE000' and <= '\uF8FF' ? $"<{(int)c:X4}>" : c.ToString()));
 
     // The visible children of an element (null if it is not shown); gives it a handler on the way, as a platform would.
+    // A hidden element gives its handler up, so nothing off screen keeps animating.
     Element[]? Visit(Element e)
     {
-        if (e is VisualElement { IsVisible: false }) return null;
+        if (e is VisualElement { IsVisible: false } hidden)
+        {
+            if (hidden.Handler != null) hidden.Handler = null;
+            return null;
+        }
         if (e is VisualElement v && v.Handler == null) v.Handler = new Handler(Window.Handler!.MauiContext!);
         return e is ItemsView ? [] : ((IVisualTreeElement)e).GetVisualChildren().OfType<Element>().ToArray();
     }
@@ -226,9 +231,13 @@ public sealed partial class Phone
             .Concat((Layer().Contains(Current) ? Current!.ToolbarItems : []).Select(t => (e: (Element)t, text: ItemText(t))))
             .ToList();
         return candidates.Where(c => c.text.Equals(text, StringComparison.OrdinalIgnoreCase))
-            .Concat(candidates.Where(c => c.text.Contains(text, StringComparison.OrdinalIgnoreCase)).OrderBy(c => c.text.Length))
+            .Concat(candidates.Where(c => c.text.Contains(text, StringComparison.OrdinalIgnoreCase)).OrderBy(c => c.text.Length)
+                .ThenByDescending(c => Depth(c.e)))
             .Select(c => c.e).FirstOrDefault();
     }
+
+    // Of two matches alike, the finger lands on the one drawn on top (a button inside a tappable row).
+    static int Depth(Element e) => e.Parent is { } parent ? 1 + Depth(parent) : 0;
 
     static bool Enabled(Element e) => e is not VisualElement v || (v.IsEnabled && (v.Parent == null || Enabled(v.Parent)));
 

@@ -53,7 +53,7 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
 
     // Idle: nothing queued, nothing ran for quietMs, and no async void (event handler, command) is still running;
     // one still awaiting after patienceMs of quiet is taken to wait on the user (an open popup) or on a timer.
-    public void WaitIdle(Func<bool> waitsOnUser, int quietMs = 120, int patienceMs = 1500, int maxMs = 30000)
+    public void WaitIdle(Func<bool> waitsOnUser, int quietMs = 120, int patienceMs = 3000, int maxMs = 30000)
     {
         var start = _clock.ElapsedMilliseconds;
         while (_clock.ElapsedMilliseconds - start < maxMs)
@@ -71,6 +71,7 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
     public override void OperationStarted() => Interlocked.Increment(ref _asyncVoids);
     public override void OperationCompleted() => Interlocked.Decrement(ref _asyncVoids);
 
+    public void Hold(int delta) => Interlocked.Add(ref _pending, delta);
     public bool IsDispatchRequired => Thread.CurrentThread != _thread;
     public bool Dispatch(Action action) { Enqueue(action); return true; }
 

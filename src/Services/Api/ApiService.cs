@@ -125,7 +125,8 @@ namespace TelviRia.Services.Api
             if (image.WorkOrderTicketLocationImagePk != null) return;
 
             var request = new PostWorkOrderTicketLocationImageRequest(image);
-            await _restClient.PostAsync<object>("api/WorkOrderTicketLocationImage", request);
+            var response = await _restClient.PostAsync<WorkOrderTicketLocationImage>("api/WorkOrderTicketLocationImage", request);
+            image.WorkOrderTicketLocationImagePk = response?.WorkOrderTicketLocationImagePk;
         }
 
         public async Task<bool> SendWorkOrderTicketAsync(WorkOrderTicket ticket)
