@@ -94,6 +94,8 @@ public sealed partial class Phone : IDisposable
     public void Dispose()
     {
         Ui.Invoke(() => { ((IWindow)Window).Destroying(); return 0; });
+        // The app's process ends here: its tracking timer must not go on writing into the next phone's files.
+        Ui.Invoke(() => App.Services.GetRequiredService<Services.Events.IEventsService>().StopTrackingAsync()).Wait();
         App.Dispose();
         Api?.DisposeAsync().AsTask().GetAwaiter().GetResult();
     }

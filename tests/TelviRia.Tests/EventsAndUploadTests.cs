@@ -53,8 +53,12 @@ public class EventsAndUploadTests
     public void AfterSignInLoginAndTrackTravelCarryTheGpsFixAndOfflineEventsWaitForTheNextSync()
     {
         using var phone = SignedIn(trackTravelInterval: 1);
-        phone.Run("wait 1.5");
         var sent = Server(phone, d => d["events"]);
+        for (var i = 0; i < 100 && !sent.Any(e => (string?)e["eventTypePK"] == "tracktravel"); i++)
+        {
+            Thread.Sleep(100);
+            sent = Server(phone, d => d["events"]);
+        }
         Assert.Equal<(string?, int?, double?)>(("login", 101, 40.1), ((string?)sent[0]["eventTypePK"], (int?)sent[0]["technicianPK"], (double?)sent[0]["latitude"]));
         Assert.Contains(sent, e => (string?)e["eventTypePK"] == "tracktravel" && (double?)e["longitude"] == -75.2);
 
