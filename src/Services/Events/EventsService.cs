@@ -2,6 +2,7 @@ using TelviRia.Models.Bradezo;
 using TelviRia.Services.Api;
 using TelviRia.Services.Geolocation;
 using TelviRia.Services.Storage;
+using TelviRia.ViewModels;
 
 namespace TelviRia.Services.Events;
 
@@ -46,7 +47,7 @@ public class EventsService : IEventsService
         _storageService.AddEvent(evt);
         EventFired?.Invoke(this, evt);
 
-        if (Connectivity.Current.NetworkAccess != NetworkAccess.Internet)
+        if (!NetworkServiceViewModel.IsOnline)
             return;
 
         try
