@@ -54,18 +54,14 @@ public class EventsAndUploadTests
     {
         using var phone = SignedIn(trackTravelInterval: 1);
         var sent = Server(phone, d => d["events"]);
-        for (var i = 0; i < 100 && !sent.Any(e => (string?)e["eventTypePK"] == "tracktravel"); i++)
-        {
-            Thread.Sleep(100);
-            sent = Server(phone, d => d["events"]);
-        }
+        Wait.Until(() => (sent = Server(phone, d => d["events"])).Any(e => (string?)e["eventTypePK"] == "tracktravel"));
         Assert.Equal<(string?, int?, double?)>(("login", 101, 40.1), ((string?)sent[0]["eventTypePK"], (int?)sent[0]["technicianPK"], (double?)sent[0]["latitude"]));
         Assert.Contains(sent, e => (string?)e["eventTypePK"] == "tracktravel" && (double?)e["longitude"] == -75.2);
 
         phone.Run("offline");
         phone.Run("gps 41.5 -76.5");
-        phone.Run("wait 1.5");
         var storage = S<IStorageService>(phone);
+        Wait.Until(() => Ui(phone, () => storage.Events.Any(e => e.IsUploaded != true && e.Latitude == 41.5)));
         var queued = Ui(phone, () => storage.Events.Where(e => e.IsUploaded != true).ToList());
         Assert.Equal<(string, double?)>(("tracktravel", 41.5), (queued[^1].EventTypePK, queued[^1].Latitude));
         DateTime[] OnServer() => Server(phone, d => d["events"]).Select(e => (DateTime)e["timestamp"]!).ToArray();
@@ -132,7 +128,8 @@ public class EventsAndUploadTests
             return events;
         }).ToList();
 
-        phone.Run("wait 1.5");
+        Wait.Until(() => Ui(phone, () => fired.Count > 0));
+        phone.Run("wait 1.2");
         Assert.Equal(["trackjob 4 7002"], fired.Distinct());
         foreach (var events in services)
             Ui(phone, events.StopTrackingAsync).Wait();

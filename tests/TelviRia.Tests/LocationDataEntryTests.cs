@@ -70,7 +70,7 @@ public class LocationDataEntryTests
         phone.Run("back");
         Assert.Contains("== TrackPage \"Pond 12\"", phone.Run("click Track"));
         Assert.Contains("entry \"71\"", phone.Run("back"));
-        phone.Run("wait 1.5");
+        Wait.Until(() => Events(phone, "tracksite") > 0);
         Assert.True(Events(phone, "tracksite") > 0);
 
         Assert.Contains("1. Pond 12 | Completed | Pond", phone.Run("click Complete"));

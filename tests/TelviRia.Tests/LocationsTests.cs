@@ -79,7 +79,7 @@ public class LocationsTests
         Assert.Contains("== LocationTULVPage", phone.Run("click Confirm"));
         Assert.NotNull(Location(phone, 8001).StartDateTime);
         Assert.Equal(29.9512, (double?)Assert.Single(Events(phone, "startsite"))!["latitude"]);
-        phone.Run("wait 2");
+        Wait.Until(() => Events(phone, "tracksite").Count > 0);
         Assert.NotEmpty(Events(phone, "tracksite"));
 
         phone.Run("back");
@@ -190,7 +190,7 @@ public class LocationsTests
     public void TrackPageDrawsStoredAndNewTrackingEventsFollowsTheGpsShowsTheOverlayAndKeepsTheScreenOn()
     {
         using var phone = OnTrack(1);
-        phone.Run("wait 2");
+        Wait.Until(() => Events(phone, "tracksite").Count > 0);
         var s = phone.Run("click Track");
         Assert.Contains("== TrackPage \"Heron Pond\"", s);
         Assert.Contains("keep screen on: True", s);
@@ -203,7 +203,7 @@ public class LocationsTests
         phone.Run("gps 29.952 -90.07");
         Assert.Equal((29.952, -90.07), Ui(phone, () => (vm.LivePin.Location.Latitude, vm.LivePin.Location.Longitude)));
         Assert.Equal(29.952, Ui(phone, () => vm.CameraPosition.Center!.Latitude));
-        phone.Run("wait 1.5");
+        Wait.Until(() => Ui(phone, () => vm.Pins.Count > stored && vm.Pins[^1].Location.Latitude == 29.952));
         Assert.True(Ui(phone, () => vm.Pins.Count) > stored);
         Assert.Equal(29.952, Ui(phone, () => vm.Pins[^1].Location.Latitude));
         Assert.Equal(Ui(phone, () => vm.Pins.Count), Ui(phone, () => vm.Polylines[0].Geopath.Count));

@@ -26,7 +26,8 @@ public class StartAndSignInTests
         var storage = Storage(phone);
         phone.Ui.Invoke(() => storage.WorkOrders[0].WorkOrderTickets[0].JobStatus = "InProgress");
         Task.Run(storage.SaveWorkOrders).Wait();
-        phone.Run("wait 0.5"); // the technician is saved 300 ms after it changed
+        var saved = Path.Combine(phone.Options.DataDir, "files", "technician.json");
+        Wait.Until(() => File.Exists(saved) && File.ReadAllText(saved).Contains("101")); // saved 300 ms after it changed
         return phone.Options.DataDir;
     }
 

@@ -62,7 +62,7 @@ public class TicketsTests
         Assert.Equal(7001, (int?)Assert.Single(Events(phone, "startjob"))!["workOrderTicketPK"]);
         Assert.NotNull(Ticket(phone, 7001).JobTimeStamp);
         Assert.Contains("\"JobTimeStamp\":\"", SavedTickets(phone));
-        phone.Run("wait 1.5");
+        Wait.Until(() => Events(phone, "trackjob").Count > 0);
         Assert.NotEmpty(Events(phone, "trackjob"));
     }
 
