@@ -19,7 +19,7 @@ public class LocationDataEntryTests
         lock (phone.Api!.Data()) seed?.Invoke(phone.Api!.Data());
         phone.Run("click Login");
         // The host may call the app idle while the work orders still download behind the onboarding popup.
-        for (var i = 0; i < 50 && !phone.Run("click Skip").Contains("2. Riverside Golf Club"); i++) Thread.Sleep(100);
+        Wait.Until(() => phone.Run("click Skip").Contains("2. Riverside Golf Club"));
         foreach (var command in new[] { "click Riverside Golf Club", "tap 1", "click Confirm",
                      "type 100 into Start miles", "click Start Travel", "click Locations", "tap 1", "click Confirm" })
             phone.Run(command);
