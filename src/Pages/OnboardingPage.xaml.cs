@@ -45,6 +45,13 @@ public partial class OnboardingPage : ContentPage
         BindingContext = this;
     }
 
+    // The page is kept by the work orders page: each opening starts again from the first slide.
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        Carousel.Position = 0;
+    }
+
     protected override bool OnBackButtonPressed()
     {
         CompleteOnboarding();

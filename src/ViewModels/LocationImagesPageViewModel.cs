@@ -135,6 +135,7 @@ public partial class LocationImagesPageViewModel : ObservableObject
             };
 
             _location?.WorkOrderTicketLocationImages.Add(image);
+            _location!.IsUploaded = false;
             _storageService.SaveWorkOrders();
             RefreshList();
         }
@@ -156,6 +157,7 @@ public partial class LocationImagesPageViewModel : ObservableObject
             {
                 var imageToRemove = imageItem.Model;
                 _location.WorkOrderTicketLocationImages.Remove(imageToRemove);
+                _location.IsUploaded = false;
 
                 // Persist changes to platform storage immediately
                 _storageService.SaveWorkOrders();
@@ -183,6 +185,7 @@ public partial class LocationImagesPageViewModel : ObservableObject
             imageItem.Comments = newComments;
             imageItem.Model.ModifiedBy = _storageService.Technician?.FullName ?? "";
             imageItem.Model.ModifiedDate = DateTime.Now;
+            _location!.IsUploaded = false;
             _storageService.SaveWorkOrders(); // Persist change
         }
     }

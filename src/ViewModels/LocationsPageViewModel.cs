@@ -72,6 +72,7 @@ public partial class LocationsPageViewModel(
 
         location.StartDateTime = DateTime.Now;
         location.WorkingStatus = "InProgress";
+        location.IsUploaded = false;
         await storageService.SaveWorkOrders();
         await OpenLocationAsync(location);
     }

@@ -217,6 +217,8 @@ namespace TelviRia.ViewModels
 
         public void SaveChanges()
         {
+            // A started ticket that went up with a sync goes up again with its changes.
+            _ticket.IsUploaded = false;
             _storageService.SaveWorkOrders();
         }
     }

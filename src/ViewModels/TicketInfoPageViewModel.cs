@@ -1,5 +1,6 @@
 using TelviRia.Models.Bradezo;
 using TelviRia.Models.Domain;
+using TelviRia.Services.AlertDialog;
 using TelviRia.Services.Api;
 using TelviRia.Services.Events;
 using TelviRia.Services.Storage;
@@ -20,16 +21,18 @@ public partial class TicketInfoPageViewModel : ObservableObject
     private readonly IWorkOrderQueryService _workOrderQueryService;
     private readonly IEventsService _eventsService;
     private readonly IApiService _apiService;
+    private readonly IAlertDialogService _alertDialogService;
     private TicketContext? _context;
     private string? _chosenStatus;
 
     public TicketInfoPageViewModel(IStorageService storageService, IWorkOrderQueryService workOrderQueryService,
-        IEventsService eventsService, IApiService apiService)
+        IEventsService eventsService, IApiService apiService, IAlertDialogService alertDialogService)
     {
         _storageService = storageService;
         _workOrderQueryService = workOrderQueryService;
         _eventsService = eventsService;
         _apiService = apiService;
+        _alertDialogService = alertDialogService;
     }
 
     [ObservableProperty] public partial string? TicketPK { get; set; }
@@ -173,6 +176,7 @@ public partial class TicketInfoPageViewModel : ObservableObject
     {
         GetOrAddCommute().StartMiles = ParseMiles(StartTravelMilesValue);
         Ticket!.JobTimeStamp = StartTravelDateTime;
+        Ticket.IsUploaded = false;
         IsStartTravelSheetOpen = false;
         await _storageService.SaveWorkOrders();
         RefreshData();
@@ -198,6 +202,7 @@ public partial class TicketInfoPageViewModel : ObservableObject
             return;
 
         Ticket!.SiteName = InputSheetValue!.Trim();
+        Ticket.IsUploaded = false;
         IsInputSheetOpen = false;
         await _storageService.SaveWorkOrders();
         OnPropertyChanged(nameof(SiteName));
@@ -228,8 +233,8 @@ public partial class TicketInfoPageViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Closes the ticket: end of travel, status and end stamp, endjob, tracking stopped; online the ticket
-    /// and its commute go up at once, offline they wait for the next sync.
+    /// Closes the ticket: end of travel, status and end stamp, endjob, tracking back to travel; online the
+    /// commute and the ticket go up at once, offline (or when that fails) they wait for the next sync.
     /// </summary>
     private async Task ConfirmEndTravelAsync()
     {
@@ -238,20 +243,26 @@ public partial class TicketInfoPageViewModel : ObservableObject
         commute.EndMiles = ParseMiles(EndTravelMilesValue);
         ticket.JobStatus = _chosenStatus;
         ticket.JobTimestampEnd = EndTravelDateTime;
+        ticket.IsUploaded = false;
         IsEndTravelSheetOpen = false;
         await _storageService.SaveWorkOrders();
 
         await _eventsService.FireAsync("endjob", ticket.WorkTypePk, ticket.WorkOrderPk, ticket.WorkOrderTicketPk);
-        await _eventsService.StopTrackingAsync();
+        await _eventsService.StartTrackingAsync(Event.TYPE_TRACKTRAVEL);
 
         if (NetworkServiceViewModel.IsOnline)
         {
             Loading = true;
             try
             {
-                await _apiService.SendWorkOrderTicketAsync(ticket);
+                // The commute first: a ticket that went up is not sent again, and its commute goes only with it.
                 await _apiService.SendWorkOrderCommuteAsync(commute);
+                await _apiService.SendWorkOrderTicketAsync(ticket);
                 await _storageService.SaveWorkOrders();
+            }
+            catch (Exception ex)
+            {
+                await _alertDialogService.ShowErrorDialogAsync("Upload failed.", ex);
             }
             finally
             {

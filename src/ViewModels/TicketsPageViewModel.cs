@@ -206,15 +206,19 @@ public partial class TicketsPageViewModel : ObservableObject
     [RelayCommand]
     public async Task TicketPressed(TicketListItemViewModel value)
     {
+        // A started ticket reopens without asking or stamping again.
+        if (value.Model.JobStatus == "InProgress")
+        {
+            await Shell.Current.GoToAsync($"TicketInfoPage?ticketPK={value.Model.WorkOrderTicketPk}");
+            return;
+        }
+
         // Only tickets that have not started begin the confirmation flow, and presses on any other
         // status are ignored.
         if (value.Model.JobStatus != "NotStarted")
             return;
 
-        // A started ticket (its start is stamped) reopens without asking or stamping again.
-        if (value.Model.JobTimeStamp != null)
-            await Shell.Current.GoToAsync($"TicketInfoPage?ticketPK={value.Model.WorkOrderTicketPk}");
-        else if (value.Model.IsEndangeredSpecies)
+        if (value.Model.IsEndangeredSpecies)
             await ShowConfirmEspAsync(value);
         else
             await ShowConfirmStartAsync(value);
@@ -261,6 +265,8 @@ public partial class TicketsPageViewModel : ObservableObject
         {
             FireEvents(ticket);
             ticket.Model.JobTimeStamp = DateTimeOffset.Now;
+            // A started ticket is unsent work, as a started location is.
+            ticket.Model.JobStatus = "InProgress";
             await _storageService.SaveWorkOrders();
             await Shell.Current.GoToAsync($"TicketInfoPage?ticketPK={ticket.Model.WorkOrderTicketPk}");
         }

@@ -74,20 +74,30 @@ public class EventsAndUploadTests
     }
 
     [Fact]
-    public void TicketCompletedOfflineGoesUpOnSyncWithLocationsUsageImageAndANewCommuteAndStaysUploaded()
+    public void TicketStartedSyncedThenCompletedOfflineGoesUpOnSyncWithLocationsUsageImageAndItsCommuteAndStaysUploaded()
     {
         using var phone = SignedIn();
-        foreach (var command in new[] { "tap 2", "tap 1", "click Confirm", "type 1200 into Start miles", "click Start Travel",
+        foreach (var command in new[] { "tap 2", "tap 1", "click Confirm", "type 1200 into Start miles", "click Start Travel", "back", "back",
+                     "click Sync", "tap 2", "tap 1",
                      "click Locations", "tap 1", "click Confirm", "type 70 into Temperature", "tap 1", "type 9 into EditUsageEntry",
                      "click Save", "click Images", $"photo {Photo}", "click <E412>", "back", "click Complete", "offline", "back",
-                     "click Complete Work Order", "click Continue", "click Complete", "type 1234 into End miles", "click End Travel",
-                     "back", "back", "online" })
+                     "click Complete Work Order", "click Continue", "click Complete", "type 1234 into End miles" })
             phone.Run(command);
+        Assert.Contains("1. Riverside Golf Club | Completed | WO-5002-1", phone.Run("click End Travel"));
+        phone.Run("back");
+        phone.Run("back");
+        phone.Run("online");
         var storage = S<IStorageService>(phone);
         Assert.True(S<IWorkOrderQueryService>(phone).HasUnsentData());
-        Assert.Empty(Server(phone, d => SeedWorkOrder(d, 5002)!["workOrderCommutes"]));
+        int EndJobs() => Server(phone, d => d["events"]).Count(e => (string?)e["eventTypePK"] == "endjob");
+        Assert.Equal(0, EndJobs());
+        var ticketOnServer = Server(phone, d => SeedWorkOrder(d, 5002)!["workOrderTickets"])[0];
+        Assert.Equal<(string?, double?)>(("InProgress", 0), ((string?)ticketOnServer["jobStatus"],
+            (double?)Assert.Single(Server(phone, d => SeedWorkOrder(d, 5002)!["workOrderCommutes"]))["endMiles"]));
 
         phone.Run("click Sync");
+        Assert.Equal(1, EndJobs());
+        Assert.Equal("Completed", (string?)Server(phone, d => SeedWorkOrder(d, 5002)!["workOrderTickets"])[0]["jobStatus"]);
         var commute = Assert.Single(Server(phone, d => SeedWorkOrder(d, 5002)!["workOrderCommutes"]));
         Assert.Equal<(int?, double?, double?)>((7004, 1200, 1234), ((int?)commute["workOrderTicketPk"], (double?)commute["startMiles"], (double?)commute["endMiles"]));
         lock (phone.Api!.Data())

@@ -40,9 +40,13 @@ public class LocationDataEntryTests
     }
 
     [Fact]
-    public void TechnicianRecordsTheLocationAndCompletingFiresEndsiteStopsSiteTrackingAndSaves()
+    public void TechnicianRecordsTheLocationAndCompletingFiresEndsiteTracksTheTicketAgainAndSaves()
     {
-        using var phone = OnPond12(d => d["eventConfigs"]!.AsArray().First(c => (string?)c!["eventType"] == "tracksite")!["interval"] = 1);
+        using var phone = OnPond12(d =>
+        {
+            foreach (var config in d["eventConfigs"]!.AsArray().Where(c => (string?)c!["eventType"] is "tracksite" or "trackjob"))
+                config!["interval"] = 1;
+        });
         var s = phone.Run("show");
         Assert.Contains("== LocationTULVPage", s);
         Assert.Contains($"Start Date/Time\ndate: {DateTime.Now:yyyy-MM-dd}", s);
@@ -82,8 +86,11 @@ public class LocationDataEntryTests
         Assert.Equal(16m, location.WorkOrderTicketLocationProducts.Single().UsedQuantity);
         Assert.False(location.IsUploaded);
 
-        var tracked = Events(phone, "tracksite");
-        phone.Run("wait 1.5");
+        int TicketTracking() { lock (phone.Api!.Data()) return phone.Api.Data()["events"]!.AsArray()
+            .Count(e => (string?)e!["eventTypePK"] == "trackjob" && (int?)e["workOrderTicketPK"] == 7004); }
+        var (tracked, ticketTracked) = (Events(phone, "tracksite"), TicketTracking());
+        Wait.Until(() => TicketTracking() > ticketTracked);
+        Assert.True(TicketTracking() > ticketTracked);
         Assert.Equal(tracked, Events(phone, "tracksite"));
     }
 

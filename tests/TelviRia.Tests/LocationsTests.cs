@@ -135,7 +135,7 @@ public class LocationsTests
     }
 
     [Fact]
-    public void ImagesAreTakenCommentedStoredAtOnceAndUploadedWithTheLocation()
+    public void ImagesAreTakenCommentedStoredAtOnceAndUploadedWithTheLocationAlsoWhenAddedAfterItsUpload()
     {
         using var phone = OnTrack(600);
         Assert.Contains("== LocationImagesPage \"Images\"", phone.Run("click Images"));
@@ -148,7 +148,7 @@ public class LocationsTests
         Assert.Contains("1. Standing water by the gate | [X]", phone.Run("click OK"));
         Assert.Contains("Standing water by the gate", File.ReadAllText(Path.Combine(phone.Options.DataDir, "files", "tickets.json")));
 
-        foreach (var command in new[] { "back", "click Complete", "back", "click Complete Work Order", "click Continue", "click Complete", "type 120 into End miles", "click End Travel" })
+        foreach (var command in new[] { "back", "click Complete", "back", "back", "back", "click Sync" })
             phone.Run(command);
         lock (phone.Api!.Data())
         {
@@ -156,6 +156,12 @@ public class LocationsTests
             Assert.Equal("Standing water by the gate", (string?)image!["comments"]);
             Assert.False(string.IsNullOrEmpty((string?)image["image"]));
         }
+
+        foreach (var command in new[] { "tap 1", "tap 1", "click Locations", "tap 1", "click Images", $"photo {Photo}", "click <E412>",
+                     "back", "back", "back", "back", "back", "click Sync" })
+            phone.Run(command);
+        lock (phone.Api!.Data())
+            Assert.Equal(2, SeedLocation(phone.Api.Data(), 8001)["workOrderTicketLocationImages"]!.AsArray().Count);
     }
 
     [Fact]

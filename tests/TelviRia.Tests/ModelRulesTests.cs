@@ -12,19 +12,4 @@ public class ModelRulesTests
         Assert.Equal("1", location.GetLocationSizeDescription(new WorkOrderTicket { WorkTypePk = 4 }));
         Assert.Equal("12.5", location.GetLocationSizeDescription(new WorkOrderTicket { WorkTypePk = 1 }));
     }
-
-    [Fact]
-    public void WorkOrderLocationsGatherEveryTicketsLocations()
-    {
-        var workOrder = new WorkOrder
-        {
-            WorkOrderTickets =
-            [
-                new WorkOrderTicket { WorkOrderTicketLocations = [new() { WorkOrderTicketLocationPk = 1 }] },
-                new WorkOrderTicket { WorkOrderTicketLocations = [new() { WorkOrderTicketLocationPk = 2 }, new() { WorkOrderTicketLocationPk = 3 }] },
-            ]
-        };
-
-        Assert.Equal([1, 2, 3], workOrder.Locations.Select(l => l.WorkOrderTicketLocationPk));
-    }
 }

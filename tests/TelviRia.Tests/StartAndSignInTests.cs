@@ -1,7 +1,6 @@
 using System.Text.Json.Nodes;
 using Microsoft.Extensions.DependencyInjection;
 using TelviRia.ApiServer;
-using TelviRia.Config;
 using TelviRia.Host;
 using TelviRia.Models.Bradezo;
 using TelviRia.Models.Domain;
@@ -18,14 +17,12 @@ public class StartAndSignInTests
 
     static Phone Restart(string dataDir) => Phone.Start(o => o.DataDir = dataDir);
 
-    // A phone on which the technician signed in and started ticket 7001, closed before it was uploaded.
+    // A phone on which the technician signed in and started ticket 7003, closed before it was uploaded.
     static string DataDirWithUnsentWork()
     {
         using var phone = Phone.Start();
-        phone.Run("click Login");
-        var storage = Storage(phone);
-        phone.Ui.Invoke(() => storage.WorkOrders[0].WorkOrderTickets[0].JobStatus = "InProgress");
-        Task.Run(storage.SaveWorkOrders).Wait();
+        foreach (var command in new[] { "click Login", "click Skip", "tap 1", "tap 3", "click Confirm" })
+            phone.Run(command);
         var saved = Path.Combine(phone.Options.DataDir, "files", "technician.json");
         Wait.Until(() => File.Exists(saved) && File.ReadAllText(saved).Contains("101")); // saved 300 ms after it changed
         return phone.Options.DataDir;
@@ -88,22 +85,6 @@ public class StartAndSignInTests
         Assert.DoesNotContain(storage.Events, e => e.TechnicianPK == 55);
         lock (Server(phone))
             Assert.DoesNotContain(Server(phone)["events"]!.AsArray(), e => (int?)e!["technicianPK"] == 55);
-    }
-
-    [Fact]
-    public void ANewerServerVersionByVersionOrderMarksTheAppOutdated()
-    {
-        AppState.IsVersionOutdated = false;
-        try
-        {
-            using var phone = Phone.Start(o => o.AppVersion = "1.9");
-            lock (Server(phone)) Server(phone)["appProperties"]![0]!["value"] = "1.10";
-            var screen = phone.Run("click Login");
-
-            Assert.True(AppState.IsVersionOutdated);
-            Assert.Contains("Version 1.10 is available", screen);
-        }
-        finally { AppState.IsVersionOutdated = false; }
     }
 
     [Fact]

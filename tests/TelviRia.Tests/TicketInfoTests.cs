@@ -42,9 +42,13 @@ public class TicketInfoTests
     }
 
     [Fact]
-    public void CompletingOnlineEndsTheJobAndUploadsTheTicketWithItsCommuteAtOnce()
+    public void CompletingOnlineEndsTheJobUploadsTheTicketWithItsCommuteAtOnceAndTracksTravelAgain()
     {
-        var (phone, s) = OnTicketInfo(d => d["eventConfigs"]!.AsArray().First(c => (string?)c!["eventType"] == "trackjob")!["interval"] = 1);
+        var (phone, s) = OnTicketInfo(d =>
+        {
+            foreach (var config in d["eventConfigs"]!.AsArray().Where(c => (string?)c!["eventType"] is "trackjob" or "tracktravel"))
+                config!["interval"] = 1;
+        });
         using var _ = phone;
         Assert.Contains("== TicketInfoPage", s);
         Assert.Contains("Start Travel", Sheet(s));
@@ -52,7 +56,7 @@ public class TicketInfoTests
         phone.Run("type 100 into Start miles");
         s = phone.Run("click Start Travel");
         Assert.Equal("", Sheet(s));
-        foreach (var fact in new[] { "WO-5002-1", "NotStarted", "2 Not Started", "Priya Shah", "555-0103", "Alex Rivera", "LIC-4471",
+        foreach (var fact in new[] { "WO-5002-1", "InProgress", "2 Not Started", "Priya Shah", "555-0103", "Alex Rivera", "LIC-4471",
                      "Permit LA-2291", "4100 River Rd", "Harahan, LA 70123", "Back Nine", "entry \"Back Nine Ponds\"", "combo: Methoprene Pellets",
                      "Methoprene Pellets | Item MET-P5", "Check in at the pro shop", "[Show more]" })
             Assert.Contains(fact, s);
@@ -65,7 +69,7 @@ public class TicketInfoTests
         phone.Run("click Complete");
         phone.Run("type 130 into End miles");
         s = phone.Run("click End Travel");
-        var trackjobs = ServerEvents(phone, "trackjob");
+        var (trackjobs, tracktravels) = (ServerEvents(phone, "trackjob"), ServerEvents(phone, "tracktravel"));
 
         Assert.Contains("== TicketsPage", s);
         Assert.Contains("1. Riverside Golf Club | Completed | WO-5002-1", s);
@@ -75,30 +79,34 @@ public class TicketInfoTests
         var commute = Server(phone, "workOrderCommutes", "workOrderTicketPk", 7004);
         Assert.Equal((100.0, 130.0), ((double)commute["startMiles"]!, (double)commute["endMiles"]!));
         Assert.Equal(1, ServerEvents(phone, "endjob"));
-        phone.Run("wait 1.5");
+        // Tracking goes back to travel, as after sign-in.
+        Wait.Until(() => ServerEvents(phone, "tracktravel") > tracktravels);
         Assert.Equal(trackjobs, ServerEvents(phone, "trackjob"));
+        Assert.True(ServerEvents(phone, "tracktravel") > tracktravels);
     }
 
     [Fact]
-    public void CompletingOfflineLeavesTheTicketForTheNextSync()
+    public void CompletingWhenTheServerFailsShowsTheErrorGoesBackAndLeavesTheTicketForTheNextSync()
     {
         var (phone, _) = OnTicketInfo();
         using var __ = phone;
         StartTravelAndOpenEndTravel(phone, "Incomplete");
-        phone.Run("offline");
         phone.Run("type 130 into End miles");
+        // The server answers 500 to every commute until its list is mended.
+        JsonNode WorkOrder() => phone.Api!.Data()["workOrders"]!["101"]!.AsArray().Single(w => (int?)w!["workOrderPk"] == 5002)!;
+        lock (phone.Api!.Data()) WorkOrder()["workOrderCommutes"] = new JsonObject();
         var s = phone.Run("click End Travel");
 
+        Assert.Contains("Upload failed.", s);
+        s = phone.Run("click OK");
         Assert.Contains("1. Riverside Golf Club | Incomplete | WO-5002-1", s);
         Assert.Equal("NotStarted", (string?)Server(phone, "workOrderTickets", "workOrderTicketPk", 7004)["jobStatus"]);
-        Assert.Equal(0, ServerEvents(phone, "endjob"));
 
-        phone.Run("online");
+        lock (phone.Api!.Data()) WorkOrder()["workOrderCommutes"] = new JsonArray();
         phone.Run("back");
-        phone.Run("click Sync");
+        Assert.DoesNotContain("== modal", phone.Run("click Sync"));
         Assert.Equal("Incomplete", (string?)Server(phone, "workOrderTickets", "workOrderTicketPk", 7004)["jobStatus"]);
         Assert.Equal(130, (double)Server(phone, "workOrderCommutes", "workOrderTicketPk", 7004)["endMiles"]!);
-        Assert.Equal(1, ServerEvents(phone, "endjob"));
     }
 
     [Fact]

@@ -67,13 +67,16 @@ public class TicketsTests
     }
 
     [Fact]
-    public void PressingAStartedTicketReopensItWithoutStartingAgain()
+    public void PressingAStartedTicketReopensItWithoutStartingAgainAlsoAfterASyncWhichAlsoTakesLaterTravel()
     {
         using var phone = OnTickets();
         phone.Run("tap 3");
         phone.Run("click Confirm");
         var stamp = Ticket(phone, 7003).JobTimeStamp;
         phone.Run("back");
+        phone.Run("back");
+        phone.Run("click Sync");
+        phone.Run("tap 1");
 
         var s = phone.Run("tap 3");
 
@@ -82,6 +85,12 @@ public class TicketsTests
         Assert.DoesNotContain("Start work for", s);
         Assert.Single(Events(phone, "startjob"));
         Assert.Equal(stamp, Ticket(phone, 7003).JobTimeStamp);
+
+        // Travel started after the ticket went up goes up with the next sync.
+        foreach (var command in new[] { "type 100 into Start miles", "click Start Travel", "back", "back", "click Sync" })
+            phone.Run(command);
+        lock (phone.Api!.Data())
+            Assert.Equal(100, (double?)phone.Api.Data()["workOrders"]!["101"]![0]!["workOrderCommutes"]!.AsArray().Single()!["startMiles"]);
     }
 
     [Fact]
@@ -143,6 +152,7 @@ public class TicketsTests
         s = phone.Run("back");
 
         Assert.Contains("== TicketInfoPage", s);
+        Wait.Until(() => SavedTickets(phone).Contains("Levee gate locked")); // written in the background
         var saved = SavedTickets(phone);
         Assert.Contains("\"Comments\":\"Levee gate locked\"", saved);
         Assert.Contains("\"JobTimestampEnd\":\"2099-01-01T08:00:00", saved);

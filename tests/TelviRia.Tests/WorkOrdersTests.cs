@@ -127,17 +127,22 @@ public class WorkOrdersTests
         var s = phone.Run("online");
         Assert.Contains("Online - Remember to Sync your Data", s);
         Assert.Contains("Version 1.0 (1)", s);
-        Assert.DoesNotContain("Update available", phone.Run("click Login"));
+        s = phone.Run("click Login");
+        Assert.DoesNotContain("Update available", s);
+        Assert.DoesNotContain("Remember to Sync", s);
     }
 
     [Fact]
-    public void OutdatedAppWarnsOnArrivalAndShowsTheUpdateLabel()
+    public void ANewerServerVersionByVersionOrderWarnsOnArrivalAndShowsTheUpdateLabel()
     {
+        Config.AppState.IsVersionOutdated = false;
         try
         {
-            using var phone = Phone.Start(o => o.AppVersion = "0.9");
+            using var phone = Phone.Start(o => o.AppVersion = "1.9");
+            lock (phone.Api!.Data()) phone.Api.Data()["appProperties"]![0]!["value"] = "1.10";
             var s = phone.Run("click Login");
-            Assert.Contains("Version 1.0 is available", s);
+            Assert.True(Config.AppState.IsVersionOutdated);
+            Assert.Contains("Version 1.10 is available", s);
             Assert.Contains("Update available — download via Dalradex MDM.", s);
         }
         finally { Config.AppState.IsVersionOutdated = false; }
@@ -150,8 +155,12 @@ public class WorkOrdersTests
         using (var phone = Phone.Start(o => o.DataDir = dir))
         {
             Assert.Contains("== modal OnboardingPage", phone.Run("click Login"));
-            Assert.DoesNotContain("== modal", phone.Run("click Skip"));
-            Assert.Contains("== modal OnboardingPage", phone.Run("click icon_help.svg"));
+            for (var i = 0; i < 3; i++) phone.Run("click Next");
+            Assert.DoesNotContain("== modal", phone.Run("click Get Started"));
+            var s = phone.Run("click icon_help.svg");
+            Assert.Contains("== modal OnboardingPage", s);
+            Assert.Contains("WELCOME", s);
+            Assert.Contains("[Skip]", s);
             phone.Run("back");
         }
         using (var phone = Phone.Start(o => o.DataDir = dir))

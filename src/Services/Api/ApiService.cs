@@ -148,7 +148,7 @@ namespace TelviRia.Services.Api
 
         public async Task<bool> SendWorkOrderCommuteAsync(WorkOrderCommute commute)
         {
-            if (commute.WorkOrderCommutePk != null)
+            if (commute.WorkOrderCommutePk > 0)
             {
                 string url = $"api/WorkOrderCommute/{commute.WorkOrderCommutePk}";
                 await _restClient.PutAsync<object>(url, commute);

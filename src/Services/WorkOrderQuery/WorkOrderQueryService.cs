@@ -107,10 +107,10 @@ public class WorkOrderQueryService : IWorkOrderQueryService
                 }
                 if (ticket.JobStatus != "NotStarted" && !ticket.IsUploaded)
                 {
-                    await _apiService.SendWorkOrderTicketAsync(ticket);
-                    // The ticket's commute goes with it, as when a ticket is completed online.
+                    // The ticket's commute goes with it, first, as when a ticket is completed online.
                     foreach (var commute in workOrder.WorkOrderCommutes.Where(c => c.WorkOrderTicketPk == ticket.WorkOrderTicketPk))
                         await _apiService.SendWorkOrderCommuteAsync(commute);
+                    await _apiService.SendWorkOrderTicketAsync(ticket);
                 }
             }
         }

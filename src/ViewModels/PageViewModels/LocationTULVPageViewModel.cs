@@ -114,7 +114,9 @@ namespace TelviRia.ViewModels
             Location.IsUploaded = false;
             await _eventsService.FireAsync(Event.TYPE_ENDSITE, _context.Ticket.WorkTypePk, _context.WorkOrder.WorkOrderPk,
                 _context.Ticket.WorkOrderTicketPk, Location.WorkOrderTicketLocationPk);
-            await _eventsService.StopTrackingAsync();
+            // Tracking goes back to the ticket's, as started with the ticket.
+            await _eventsService.StartTrackingAsync(Event.TYPE_TRACKJOB, _context.Ticket.WorkTypePk, _context.WorkOrder.WorkOrderPk,
+                _context.Ticket.WorkOrderTicketPk);
             SaveChanges();
             await Shell.Current.GoToAsync("..");
         }

@@ -13,8 +13,8 @@ namespace TelviRia.Views.Controls;
 /// </summary>
 public partial class ConnectivityBannerView : ContentView
 {
-    /// <summary>Tracks whether device has gone offline to show sync reminder (shared by the banners of all pages).</summary>
-    private static bool _hasGoneOffline;
+    /// <summary>Tracks whether device has gone offline to show sync reminder.</summary>
+    private bool _hasGoneOffline;
 
     public ConnectivityBannerView()
     {
