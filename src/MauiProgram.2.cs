@@ -72,12 +72,12 @@ public static partial class MauiProgram
         protected override async void ConnectHandler(MapView androidView)
         {
             base.ConnectHandler(androidView);
-            var permission = await Permissions.RequestAsync<Permissions.LocationAlways>();
-            await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
+            var permission = await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
+            await Permissions.RequestAsync<Permissions.LocationAlways>();
             Android.Util.Log.Debug("AppLog", $"Location permission denied: {permission != Microsoft.Maui.ApplicationModel.PermissionStatus.Granted}");
             if (permission != Microsoft.Maui.ApplicationModel.PermissionStatus.Granted)
             {
-                if (!await Permissions.ShouldShowRationaleAsync<Permissions.LocationAlways>())
+                if (!await Permissions.ShouldShowRationaleAsync<Permissions.LocationWhenInUse>())
                 {
                     Microsoft.Maui.ApplicationModel.AppInfo.Current.ShowSettingsUI();
                 }

@@ -5,7 +5,7 @@ namespace TelviRia.Pages;
 
 public partial class TicketInfoPage : ContentPage
 {
-    public TicketInfoPage()
+    private TicketInfoPage()
     {
         InitializeComponent();
 

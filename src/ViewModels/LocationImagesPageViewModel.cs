@@ -49,7 +49,7 @@ public partial class LocationImagesPageViewModel : ObservableObject
 
     partial void OnLocationPKChanged(string? value)
     {
-        _location = _workOrderQueryService.GetLocationContext(value).Location;
+        _location = _workOrderQueryService.GetLocationContext(value)?.Location;
         RefreshList();
     }
 
@@ -108,7 +108,7 @@ public partial class LocationImagesPageViewModel : ObservableObject
             var photos = await MediaPicker.Default.PickPhotosAsync(new MediaPickerOptions { SelectionLimit = MAX_IMAGES - LocationImages.Count });
             if (photos != null)
             {
-                foreach (var photo in photos)
+                foreach (var photo in photos.Take(MAX_IMAGES - LocationImages.Count))
                 {
                     await ProcessAndAddPhoto(photo);
                 }

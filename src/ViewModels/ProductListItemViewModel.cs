@@ -115,6 +115,7 @@ namespace TelviRia.ViewModels
             OnPropertyChanged(nameof(QuantityStyleResourceKey));
             OnPropertyChanged(nameof(IsOverAllocated));
             OnPropertyChanged(nameof(UsedProgressValue));
+            OnPropertyChanged(nameof(UsedProgressMax));
             OnPropertyChanged(nameof(ProgressFill));
             OnPropertyChanged(nameof(UsedQuantityColor));
             OnPropertyChanged(nameof(BorderStrokeColor));

@@ -69,6 +69,7 @@ namespace TelviRia.ViewModels
                 await CheckVersionAsync();
                 await GoToWorkOrdersAsync();
                 // This skips the fallback once the silent path has navigated.
+                IsLoading = false;
                 return;
             }
             catch { }

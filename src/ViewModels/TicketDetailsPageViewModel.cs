@@ -137,7 +137,7 @@ namespace TelviRia.ViewModels
             if (_isInitializing || _ticket == null) return;
             if (int.TryParse(value, out int v))
                 _ticket.LandingRateCount = v;
-            else if (string.IsNullOrEmpty(value))
+            else
                 _ticket.LandingRateCount = null;
             LandingRateErrorText = null;
         }

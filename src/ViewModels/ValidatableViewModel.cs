@@ -68,7 +68,7 @@ public abstract partial class ValidatableViewModel<T> : ObservableObject where T
         {
             if (t.IsCompletedSuccessfully)
             {
-                Validate();
+                MainThread.BeginInvokeOnMainThread(() => Validate());
             }
         }, TaskScheduler.Default);
     }

@@ -190,6 +190,11 @@ public class LocationsTests
         Assert.DoesNotContain("3. [X]", s);
         Assert.Contains("toolbar: [Help] [<E43E>] [<E412>]", s);
         Assert.Equal(2, Location(phone, 8001).WorkOrderTicketLocationImages.Count);
+
+        // A location key that matches no stored location shows no images.
+        var images = Vm<LocationImagesPageViewModel>(phone);
+        Ui(phone, () => images.LocationPK = "999");
+        Assert.Empty(images.LocationImages);
     }
 
     [Fact]

@@ -37,6 +37,7 @@ namespace TelviRia.Platforms.Android
         private readonly Dictionary<string, (Marker Marker, CustomPin Pin)> _markerMap = [];
         private readonly List<Polyline> _polylines = [];
         private int _renderedPinCount;
+        private IList<CustomPin>? _renderedPins;
 
         public CustomMapHandler() : base(Mapper) { }
 
@@ -87,8 +88,8 @@ namespace TelviRia.Platforms.Android
                 return;
             }
 
-            // If the collection was reset (shrank), recreate completely
-            if (pins.Count < mauiMap._renderedPinCount)
+            // If the collection was replaced or reset (shrank), recreate completely
+            if (!ReferenceEquals(pins, mauiMap._renderedPins) || pins.Count < mauiMap._renderedPinCount)
             {
                 mauiMap.ClearPins();
                 mauiMap._renderedPinCount = 0;
@@ -97,6 +98,7 @@ namespace TelviRia.Platforms.Android
             // Add only the new pins
             mauiMap.AddPins(customMap, mauiMap._renderedPinCount);
             mauiMap._renderedPinCount = pins.Count;
+            mauiMap._renderedPins = pins;
         }
 
         private static void MapLivePin(IMapHandler handler, IMap map)
@@ -234,7 +236,7 @@ namespace TelviRia.Platforms.Android
                 if (await mauiMap.GetBitmapFromImageSourceAsync(customMapOverlay.Image) is not Bitmap bitmap)
                     return;
 
-                if (mauiMap._googleMap is null)
+                if (mauiMap._googleMap is null || customMap.Overlay != customMapOverlay)
                     return;
 
                 if (bitmap is not null)

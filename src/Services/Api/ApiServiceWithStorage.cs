@@ -161,25 +161,22 @@ namespace TelviRia.Services.Api
         {
             // Persist the local change immediately so it survives app restart before sync succeeds
             await _storageService.SaveWorkOrders();
-            await _inner.SendWorkOrderTicketLocationAsync(location);
             // IsUploaded is set by the inner service on success; storage persists on next save
-            return true;
+            return await _inner.SendWorkOrderTicketLocationAsync(location);
         }
 
         public async Task<bool> SendWorkOrderTicketAsync(WorkOrderTicket ticket)
         {
             // Persist the local change immediately so it survives app restart before sync succeeds
             await _storageService.SaveWorkOrders();
-            await _inner.SendWorkOrderTicketAsync(ticket);
-            return true;
+            return await _inner.SendWorkOrderTicketAsync(ticket);
         }
 
         public async Task<bool> SendWorkOrderCommuteAsync(WorkOrderCommute commute)
         {
             // Persist the local change immediately so it survives app restart before sync succeeds
             await _storageService.SaveWorkOrders();
-            await _inner.SendWorkOrderCommuteAsync(commute);
-            return true;
+            return await _inner.SendWorkOrderCommuteAsync(commute);
         }
     }
 }

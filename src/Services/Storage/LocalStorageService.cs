@@ -100,7 +100,7 @@ public partial class LocalStorageService : ObservableObject, IStorageService, ID
 
     public async Task SaveEvents()
     {
-        await SaveToFileAsync(EventsFileName, Events);
+        await SaveToFileAsync(EventsFileName, Events?.ToList());
     }
 
     public async Task DeleteTechnicianAsync(int technicianPK)
@@ -191,7 +191,7 @@ public partial class LocalStorageService : ObservableObject, IStorageService, ID
     {
         Events ??= [];
         Events.Add(evt);
-        DebouncedSave(EventsFileName, Events);
+        DebouncedSave(EventsFileName, Events.ToList());
     }
 
     /// <summary>
@@ -316,7 +316,7 @@ public partial class LocalStorageService : ObservableObject, IStorageService, ID
     partial void OnEventsChanged(List<Event> value)
     {
         if (!_isFirstLoad)
-            DebouncedSave(EventsFileName, value);
+            DebouncedSave(EventsFileName, value?.ToList());
     }
 
     #endregion
