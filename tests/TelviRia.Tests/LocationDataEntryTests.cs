@@ -186,7 +186,9 @@ public class LocationDataEntryTests
         var location = Pond12(phone);
         Assert.Equal<(decimal?, int?, string?)>((71m, 2, "InProgress"), (location.Temperature, location.WindDirectionPk, location.WorkingStatus));
         Assert.Null(location.EndDateTime);
-        Assert.Contains("\"Temperature\":71,", File.ReadAllText(Path.Combine(phone.Options.DataDir, "files", "tickets.json")));
+        var tickets = Path.Combine(phone.Options.DataDir, "files", "tickets.json");
+        Wait.Until(() => File.ReadAllText(tickets).Contains("\"Temperature\":71,")); // written in the background
+        Assert.Contains("\"Temperature\":71,", File.ReadAllText(tickets));
         Assert.Equal(0, Events(phone, "endsite"));
         Assert.Contains("entry \"71\"", phone.Run("tap 1"));
     }

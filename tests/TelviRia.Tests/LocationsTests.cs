@@ -146,7 +146,9 @@ public class LocationsTests
         Assert.Contains("Image comments", phone.Run("tap 1"));
         phone.Run("type Standing water by the gate into Comments");
         Assert.Contains("1. Standing water by the gate | [X]", phone.Run("click OK"));
-        Assert.Contains("Standing water by the gate", File.ReadAllText(Path.Combine(phone.Options.DataDir, "files", "tickets.json")));
+        var tickets = Path.Combine(phone.Options.DataDir, "files", "tickets.json");
+        Wait.Until(() => File.ReadAllText(tickets).Contains("Standing water by the gate")); // written in the background
+        Assert.Contains("Standing water by the gate", File.ReadAllText(tickets));
 
         foreach (var command in new[] { "back", "click Complete", "back", "back", "back", "click Sync" })
             phone.Run(command);

@@ -61,6 +61,7 @@ public class TicketsTests
         Assert.Contains("WO-5001-1", s);
         Assert.Equal(7001, (int?)Assert.Single(Events(phone, "startjob"))!["workOrderTicketPK"]);
         Assert.NotNull(Ticket(phone, 7001).JobTimeStamp);
+        Wait.Until(() => SavedTickets(phone).Contains("\"JobTimeStamp\":\"")); // written in the background
         Assert.Contains("\"JobTimeStamp\":\"", SavedTickets(phone));
         Wait.Until(() => Events(phone, "trackjob").Count > 0);
         Assert.NotEmpty(Events(phone, "trackjob"));
