@@ -94,10 +94,10 @@ public partial class TicketInfoPage : ContentPage
         CompleteTicketSheet.SetBinding(RadPopup.IsOpenProperty,
             static (TicketInfoPageViewModel viewModel) => viewModel.IsCompleteTicketSheetOpen);
 
-        CompleteTicketDateCombo.SetBinding(Label.TextProperty,
+        CompleteTicketDateLabel.SetBinding(Label.TextProperty,
             static (TicketInfoPageViewModel viewModel) => viewModel.CompleteTicketDateTime);
 
-        CompleteTicketTechCombo.SetBinding(Label.TextProperty,
+        CompleteTicketTechLabel.SetBinding(Label.TextProperty,
             static (TicketInfoPageViewModel viewModel) => viewModel.CompleteTicketTechName);
 
         ChooseCompleteTicketButton.SetBinding(Button.CommandProperty,

@@ -22,7 +22,7 @@ public partial class TicketInfoPage : ContentPage
     private readonly Label StartTravelMilesHint = new() { Text = "Enter the odometer miles" };
     private readonly Label EndTravelMilesHint = new() { Text = "End miles must be greater than start miles" };
     private readonly RadDateTimePicker StartTravelDatePicker = new(), EndTravelDatePicker = new();
-    private readonly Label CompleteTicketDateCombo = new(), CompleteTicketTechCombo = new(), InputSheetTitleLabel = SheetTitle("");
+    private readonly Label CompleteTicketDateLabel = new(), CompleteTicketTechLabel = new(), InputSheetTitleLabel = SheetTitle("");
     private readonly Button CancelStartTravelButton = new() { Text = "Cancel" }, ConfirmStartTravelButton = new() { Text = "Start Travel" };
     private readonly Button CancelEndTravelButton = new() { Text = "Cancel" }, ConfirmEndTravelButton = new() { Text = "End Travel" };
     private readonly Button CancelIncompleteLocationsButton = new() { Text = "Cancel" }, ConfirmIncompleteLocationsButton = new() { Text = "Continue" };
@@ -201,7 +201,7 @@ public partial class TicketInfoPage : ContentPage
                 Sheet(IncompleteLocationsSheet, SheetTitle("Incomplete Locations"),
                     new Label { Text = "Some locations are not complete. Continue anyway?" },
                     Buttons(CancelIncompleteLocationsButton, ConfirmIncompleteLocationsButton)),
-                Sheet(CompleteTicketSheet, SheetTitle("Complete Ticket"), CompleteTicketDateCombo, CompleteTicketTechCombo,
+                Sheet(CompleteTicketSheet, SheetTitle("Complete Ticket"), CompleteTicketDateLabel, CompleteTicketTechLabel,
                     Buttons(CancelCompleteTicketButton, ChooseIncompleteTicketButton, ChooseCompleteTicketButton)),
                 Sheet(EndTravelSheet, SheetTitle("End Travel"), new Label { Text = "End miles" }, EndTravelMilesInput, EndTravelMilesHint,
                     EndTravelDatePicker, Buttons(CancelEndTravelButton, ConfirmEndTravelButton)),

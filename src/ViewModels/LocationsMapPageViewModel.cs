@@ -78,10 +78,10 @@ public partial class LocationsMapPageViewModel : ObservableObject
 
         // The corners span every pin: pins at (1, 2) and (3, 5) give (1, 2) and (3, 5). A single
         // pin gives two equal corners.
-        var topLeftLocation = new Location(minLatitude, minLongitude);
-        var bottomRightLocation = new Location(maxLatitude, maxLongitude);
+        var southWestLocation = new Location(minLatitude, minLongitude);
+        var northEastLocation = new Location(maxLatitude, maxLongitude);
 
-        FocusedRegion = (topLeftLocation, bottomRightLocation);
+        FocusedRegion = (southWestLocation, northEastLocation);
     }
 
     /// <summary>

@@ -52,7 +52,7 @@ public class WorkOrderListItemViewModel : ObservableObject
     /// Uploaded only when the status is shown and every ticket and location is uploaded; an order
     /// with no tickets and no locations counts as uploaded, since 0 equals 0.
     /// </summary>
-    UploadStatus PUploadStatus
+    UploadStatus CurrentUploadStatus
     {
         get
         {
@@ -98,7 +98,7 @@ public class WorkOrderListItemViewModel : ObservableObject
     {
         get
         {
-            return PUploadStatus switch
+            return CurrentUploadStatus switch
             {
                 UploadStatus.Uploaded => "Ã§",
                 _ => "î",
@@ -110,7 +110,7 @@ public class WorkOrderListItemViewModel : ObservableObject
     {
         get
         {
-            return PUploadStatus switch
+            return CurrentUploadStatus switch
             {
                 UploadStatus.Uploaded => Color.FromArgb("#00A651"),  // green — uploaded
                 _ => Color.FromArgb("#E07810"),                      // orange — not yet uploaded
