@@ -1,6 +1,7 @@
 using TelviRia.Config;
 using TelviRia.Exceptions;
 using TelviRia.Models.Api;
+using TelviRia.Models.Bradezo;
 using TelviRia.Models.Domain;
 using TelviRia.Pages;
 using TelviRia.Resources.Strings;
@@ -137,8 +138,8 @@ namespace TelviRia.ViewModels
 
         private async Task FireEventsAsync()
         {
-            await _eventsService.FireAsync("login");
-            await _eventsService.StartTrackingAsync("tracktravel");
+            await _eventsService.FireAsync(Event.TYPE_LOGIN);
+            await _eventsService.StartTrackingAsync(Event.TYPE_TRACKTRAVEL);
         }
 
         public void ResetService()

@@ -247,7 +247,7 @@ public partial class TicketInfoPageViewModel : ObservableObject
         IsEndTravelSheetOpen = false;
         await _storageService.SaveWorkOrders();
 
-        await _eventsService.FireAsync("endjob", ticket.WorkTypePk, ticket.WorkOrderPk, ticket.WorkOrderTicketPk);
+        await _eventsService.FireAsync(Event.TYPE_ENDJOB, ticket.WorkTypePk, ticket.WorkOrderPk, ticket.WorkOrderTicketPk);
         await _eventsService.StartTrackingAsync(Event.TYPE_TRACKTRAVEL);
 
         if (NetworkServiceViewModel.IsOnline)

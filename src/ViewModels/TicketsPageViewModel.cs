@@ -290,7 +290,7 @@ public partial class TicketsPageViewModel : ObservableObject
 
         // Neither call is awaited, so navigation goes ahead without waiting for either one, and
         // their results and exceptions are not observed here.
-        _ = _eventsService.FireAsync("startjob", workTypePk, workOrderPk, workOrderTicketPk);
-        _ = _eventsService.StartTrackingAsync("trackjob", workTypePk, workOrderPk, workOrderTicketPk);
+        _ = _eventsService.FireAsync(Event.TYPE_STARTJOB, workTypePk, workOrderPk, workOrderTicketPk);
+        _ = _eventsService.StartTrackingAsync(Event.TYPE_TRACKJOB, workTypePk, workOrderPk, workOrderTicketPk);
     }
 }

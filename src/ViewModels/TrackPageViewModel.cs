@@ -66,8 +66,8 @@ public partial class TrackPageViewModel : ObservableObject
 
     private static readonly HashSet<string> TrackingEvents =
     [
-        "tracksite",
-        "smartflow"
+        Event.TYPE_TRACKSITE,
+        Event.TYPE_SMARTFLOW
     ];
 
     public TrackPageViewModel(
