@@ -42,8 +42,8 @@ public static partial class MauiProgram
                     .OnApplicationCreate(c =>
                     {
                         Android.Util.Log.Debug("AppLog", $"Receiving alarms permission: {c.CheckSelfPermission(Android.Manifest.Permission.ReceiveBootCompleted) == Android.Content.PM.Permission.Granted}");
-                        Android.Util.Log.Debug("AppLog", $"Post notifications permission: {(int)c.CheckSelfPermission(Android.Manifest.Permission.PostNotifications) == (int)Android.Content.PM.Permission.Granted}");
-                        Android.Util.Log.Debug("AppLog", $"Wake lock permission: {(int)c.CheckSelfPermission(Android.Manifest.Permission.WakeLock) == (int)Android.Content.PM.Permission.Granted}");
+                        Android.Util.Log.Debug("AppLog", $"Post notifications permission: {c.CheckSelfPermission(Android.Manifest.Permission.PostNotifications) == Android.Content.PM.Permission.Granted}");
+                        Android.Util.Log.Debug("AppLog", $"Wake lock permission: {c.CheckSelfPermission(Android.Manifest.Permission.WakeLock) == Android.Content.PM.Permission.Granted}");
                     }))
 #endif
                 ;

@@ -102,7 +102,7 @@ namespace TelviRia.ViewModels
         {
             if (_isInitializing) return;
             if (_ticket != null)
-                _ticket.JobTimeStamp = value.HasValue ? new DateTimeOffset(value.Value) : (DateTimeOffset?)null;
+                _ticket.JobTimeStamp = value.HasValue ? new DateTimeOffset(value.Value) : null;
             StartDateTimeErrorText = null;
         }
 
@@ -119,7 +119,7 @@ namespace TelviRia.ViewModels
         {
             if (_isInitializing) return;
             if (_ticket != null)
-                _ticket.JobTimestampEnd = value.HasValue ? new DateTimeOffset(value.Value) : (DateTimeOffset?)null;
+                _ticket.JobTimestampEnd = value.HasValue ? new DateTimeOffset(value.Value) : null;
             EndDateTimeErrorText = null;
         }
 
