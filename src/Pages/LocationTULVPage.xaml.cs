@@ -18,24 +18,22 @@ public partial class LocationTULVPage : ContentPage, IConfirmBackNavigation
     /// <param name="vm">The view model containing TULV form data and commands.</param>
     public LocationTULVPage(LocationTULVPageViewModel vm)
     {
+        InitializeComponent();
+        BindableLayout.SetItemTemplate(PrecipitationChipsLayout, CreatePrecipitationChipTemplate());
+        BindableLayout.SetItemTemplate(WindDirectionChipsLayout, CreateWindDirectionChipTemplate());
+        BindingContext = vm;
+
+        PropertyChangedEventHandler propertyChangedHandler = (_, e) =>
         {
-            InitializeComponent();
-            BindableLayout.SetItemTemplate(PrecipitationChipsLayout, CreatePrecipitationChipTemplate());
-            BindableLayout.SetItemTemplate(WindDirectionChipsLayout, CreateWindDirectionChipTemplate());
-            BindingContext = vm;
-
-            PropertyChangedEventHandler propertyChangedHandler = (_, e) =>
+            if (e.PropertyName == nameof(LocationTULVPageViewModel.IsEditUsageSheetOpen)
+                && vm.IsEditUsageSheetOpen)
             {
-                if (e.PropertyName == nameof(LocationTULVPageViewModel.IsEditUsageSheetOpen)
-                    && vm.IsEditUsageSheetOpen)
-                {
-                    EditUsageEntry.Focus();
-                }
-            };
-            vm.PropertyChanged += propertyChangedHandler;
+                EditUsageEntry.Focus();
+            }
+        };
+        vm.PropertyChanged += propertyChangedHandler;
 
-            Unloaded += (_, _) => vm.PropertyChanged -= propertyChangedHandler;
-        }
+        Unloaded += (_, _) => vm.PropertyChanged -= propertyChangedHandler;
     }
 
     /// <summary>
