@@ -1,9 +1,8 @@
 namespace TelviRia.ViewModels;
 
-/// <summary>Represents the ViewModel class 'NetworkServiceViewModel'.</summary>
+/// <summary>The device's network state, as the view models and services read it.</summary>
 public static class NetworkServiceViewModel
 {
-    /// <summary>Performs the is online operation.</summary>
-    /// <returns>The result produced by the operation.</returns>
+    /// <summary>True when the device has internet access.</summary>
     public static bool IsOnline => Microsoft.Maui.Networking.Connectivity.Current.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet;
 }

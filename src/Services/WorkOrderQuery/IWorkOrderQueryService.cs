@@ -8,12 +8,12 @@ namespace TelviRia.Services.WorkOrderQuery;
 public interface IWorkOrderQueryService
 {
     /// <summary>
-    /// Gets ticket appointment availability context for calendar display.
+    /// Gets the ticket with its work order and snapshot, by the ticket's key; null when none matches.
     /// </summary>
     TicketContext GetTicketContext(string ticketPk);
 
     /// <summary>
-    /// Gets location-specific ticket context summary for map overlay display.
+    /// Gets the location with its ticket, work order and snapshot, by the location's key; null when none matches.
     /// </summary>
     TicketLocationContext? GetLocationContext(string locationPk);
 
